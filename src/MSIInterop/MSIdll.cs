@@ -13,6 +13,17 @@ namespace MSIInterop
         /// </summary>
         public const long MESSAGETYPEMASK = 0xff000000;
 
+        /// <summary>
+        /// The ApplicationType of a registered package: a setup-only module, a generic
+        /// application, or an update-only package.
+        /// </summary>
+        public enum ARCTYPE
+        {
+            SETUP_ONLY = 1,
+            GENERIC = 10,
+            UPDATE_ONLY = 12,
+        }
+
         public enum INSTALLERRORCODE
         {
             ERROR_INSTALL_ALREADY_RUNNING = 1618

@@ -50,12 +50,121 @@ namespace Quadato.SetupManager
     }
     
     /// <summary>
+    /// The state of a progress bar, driven by the installer's progress messages. Every property
+    /// raises PropertyChanged, so a bound bar follows each change.
+    /// </summary>
+    public class ProgressInfo : INotifyPropertyChanged
+    {
+        private double _value;
+        private double _maximum;
+        private double _step;
+        private bool _up;
+        private bool _scriptInProgress;
+        private bool _enableActionData;
+
+        public double Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                OnPropertyChanged("Value");
+            }
+        }
+
+        /// <summary>
+        /// The total number of ticks of the current bar.
+        /// </summary>
+        public double Maximum
+        {
+            get { return _maximum; }
+            set
+            {
+                _maximum = value;
+                OnPropertyChanged("Maximum");
+            }
+        }
+
+        /// <summary>
+        /// How far each action-data message moves the bar, negative for a backward bar.
+        /// </summary>
+        public double Step
+        {
+            get { return _step; }
+            set
+            {
+                _step = value;
+                OnPropertyChanged("Step");
+            }
+        }
+
+        /// <summary>
+        /// True for a forward bar counting up from 0, false for a backward bar.
+        /// </summary>
+        public bool Up
+        {
+            get { return _up; }
+            set
+            {
+                _up = value;
+                OnPropertyChanged("Up");
+            }
+        }
+
+        public bool ScriptInProgress
+        {
+            get { return _scriptInProgress; }
+            set
+            {
+                _scriptInProgress = value;
+                OnPropertyChanged("ScriptInProgress");
+            }
+        }
+
+        public bool EnableActionData
+        {
+            get { return _enableActionData; }
+            set
+            {
+                _enableActionData = value;
+                OnPropertyChanged("EnableActionData");
+            }
+        }
+
+        /// <summary>
+        /// An empty forward bar with action-data ticks and script flag off.
+        /// </summary>
+        public void Reset()
+        {
+            Value = 0;
+            Maximum = 0;
+            Step = 0;
+            Up = true;
+            ScriptInProgress = false;
+            EnableActionData = false;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    /// <summary>
     /// Holds the control state of one wizard page. The page starts hidden, and every button starts
     /// visible and enabled. This class raises no change events, so views bound through it see only
     /// changes made on the existing ControlAttr objects, not ones made by assigning new ones.
     /// </summary>
     public class PageButtonControl
     {
+        /// <summary>
+        /// The page type of the Properties page, the one NextPage validates before leaving.
+        /// </summary>
+        public const int PageProperties = 4;
+
         private int _pageType;
         private ControlAttr _page = null;
         private ControlAttr _btnNext = null;
@@ -220,6 +329,14 @@ namespace Quadato.SetupManager
     /// </summary>
     public class LogSettings : INotifyPropertyChanged
     {
+        /// <summary>
+        /// Values for the attr argument of Initialize.
+        /// </summary>
+        public static class LogFileFlags
+        {
+            public const int None = 0;
+        }
+
         private string _logFilePath = "";
         private string _logMsiFilePath = "";
         private StreamWriter _logFile = null;

@@ -326,6 +326,136 @@ namespace Quadato.SetupManager
         }
 
         /// <summary>
+        /// A language as the lists show it: its name and Windows language code come from the
+        /// resources ID_LangName_{id} and ID_LangCode_{id}. It starts unchecked and enabled.
+        /// </summary>
+        private LanguageInfo GetLanguageInfo(string id)
+        {
+            LanguageInfo languageInfo = new LanguageInfo(null);
+            languageInfo.Id = Convert.ToInt32(id);
+            languageInfo.Name = GetStringResource("ID_LangName_" + id);
+            languageInfo.Code = GetStringResource("ID_LangCode_" + id);
+            languageInfo.Checked = false;
+            languageInfo.Enabled = true;
+            return languageInfo;
+        }
+
+        /// <summary>
+        /// Gets the languages available for a version from registry: AvailableUILanguage for
+        /// "UiLanguageInfo", AvailableHelpLanguage for "HelpLanguageInfo". The list is empty when
+        /// the value is not set.
+        /// </summary>
+        private LanguageInfoList GetAvailableLanguageInfoReg(string ver, string lt)
+        {
+            LanguageInfoList languageInfoList = new LanguageInfoList();
+            string ids = null;
+
+            if (lt.CompareTo("UiLanguageInfo") == 0)
+                ids = GetPropertyForVersion("AvailableUILanguage", ver, ApplicationTypes.Application);
+            else if (lt.CompareTo("HelpLanguageInfo") == 0)
+                ids = GetPropertyForVersion("AvailableHelpLanguage", ver, ApplicationTypes.Application);
+
+            if (ids != null)
+            {
+                foreach (string id in ids.Split(';'))
+                {
+                    if (id.Length > 0)
+                        languageInfoList.Add(GetLanguageInfo(id));
+                }
+            }
+            return languageInfoList;
+        }
+
+        /// <summary>
+        /// Gets the entries of lil followed by each language of the package's setup.xml
+        /// (Settings/{lt}/Info, attribute Id) that lil does not hold yet.
+        /// </summary>
+        private LanguageInfoList GetLanguageInfoXml(LanguageInfoList lil, XDocument xmlSettings, string lt)
+        {
+            LanguageInfoList languageInfoList = new LanguageInfoList();
+            languageInfoList.Append(lil);
+
+            foreach (XElement info in xmlSettings.Descendants("Settings").Elements(lt).Elements("Info"))
+            {
+                XAttribute id = info.Attribute("Id");
+                if (id != null && id.Value.Length > 0)
+                {
+                    if (!FindInLanguageInfo(languageInfoList, Convert.ToInt32(id.Value)))
+                        languageInfoList.Add(GetLanguageInfo(id.Value));
+                }
+            }
+            return languageInfoList;
+        }
+
+        /// <summary>
+        /// Gets the entries of lil with the languages installed last time for this version checked;
+        /// the first one recorded is the master language, which is checked and cannot be unchecked.
+        /// When nothing is recorded and nothing is checked yet, the system language becomes the
+        /// master, else English, else the first entry.
+        /// </summary>
+        private LanguageInfoList UpdateLanguageInfoForVersion(LanguageInfoList lil, string lt, string version)
+        {
+            LanguageInfoList languageInfoList = new LanguageInfoList();
+            languageInfoList.Append(lil);
+            string ids = null;
+
+            // The version may be empty when no platform was read before; there is then nothing
+            // recorded to look up.
+            if (!String.IsNullOrEmpty(version))
+            {
+                if (lt.CompareTo("UiLanguageInfo") == 0)
+                    ids = GetUILanguageForVersion(version);
+                else if (lt.CompareTo("HelpLanguageInfo") == 0)
+                    ids = GetHelpLanguageForVersion(version);
+            }
+
+            if (ids != null && ids.Trim(';').Length > 0)
+            {
+                string master = ids.Trim(';').Split(';')[0];
+                foreach (LanguageInfo languageInfo in languageInfoList)
+                {
+                    if (FindInList(ids, languageInfo.Id.ToString()))
+                        languageInfo.Checked = true;
+                    if (languageInfo.Id.ToString().CompareTo(master) == 0)
+                        languageInfo.Enabled = false;
+                }
+            }
+            else if (languageInfoList.Count > 0 && !languageInfoList.Any(l => l.Checked))
+            {
+                LanguageInfo master = languageInfoList.FirstOrDefault(l => l.Id.ToString().CompareTo(m_SystemLanguageId) == 0);
+                if (master == null)
+                    master = languageInfoList.FirstOrDefault(l => l.Id == 1033);
+                if (master == null)
+                    master = languageInfoList[0];
+                master.Checked = true;
+                master.Enabled = false;
+            }
+            return languageInfoList;
+        }
+
+        /// <summary>
+        /// Fills a language combo box with the names of the checked languages in list order and
+        /// selects the master language (0 if there is none).
+        /// </summary>
+        private void SetLanguageData(LanguageInfoList lil, ref ComboBoxData cbd)
+        {
+            cbd.Clear();
+            foreach (LanguageInfo languageInfo in lil)
+            {
+                if (languageInfo.Checked)
+                    cbd.Add(languageInfo.Name);
+            }
+            foreach (LanguageInfo languageInfo in lil)
+            {
+                if (languageInfo.Checked && !languageInfo.Enabled)
+                {
+                    cbd.Selected = cbd.ValueList.IndexOf(languageInfo.Name);
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns the locally installed "Data_" features of the product as a semicolon-joined list
         /// with the prefix removed. For example, "Data_Std" and "Data_Ext" give "Std;Ext".
         /// </summary>
@@ -668,7 +798,7 @@ namespace Quadato.SetupManager
                         m_LogSettings.LogFileFlush();
                         // The external UI handler is set again before each install so that
                         // progress messages matching m_MessageFilter reach iuihdl.
-                        MSIdll.MsiSetExternalUI(iuihdl,(uint)m_MessageFilter, (IntPtr)0);
+                        MSIdll.MsiSetExternalUI(iuihdl, m_MessageFilter, (IntPtr)0);
                         // The result of the install call is ignored, and the method always returns
                         // true.
                         MSIdll.MsiInstallProduct(pack.PackagePathName, "");

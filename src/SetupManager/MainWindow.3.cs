@@ -45,36 +45,10 @@ namespace Quadato.SetupManager
 
       int cnt = GetInstallPackageCount();
 
-      m_ProgressInfoInstall.Value = 0;
-      // Each package owns a fixed 480-step slice of the bar. With 3 packages the maximum is 1440
-      // and the bar jumps to 480, 960, ... as m_ProgressPackageIndex advances.
-      m_ProgressStepsPerPackage = 480;
-      m_ProgressInfoInstall.Maximum = cnt * m_ProgressStepsPerPackage;
-      m_ProgressPackageIndex = 0;
-      m_ProgressBaseStep = 4;
-
-      DispatcherTimer dispatcherTimer = new DispatcherTimer();
-
-      // ProgressEvent runs on the UI thread every 250 ms, so the bar keeps moving while the
-      // blocking Windows Installer calls below run on this thread.
-      dispatcherTimer.Tick += new EventHandler(ProgressEvent);
-      dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 250);
-      dispatcherTimer.Start();
-
-      System.IntPtr displayHandle = IntPtr.Zero;
-
       // The delegate is held in a local for the whole method. Every Msi call below receives this
       // same instance, so it stays reachable while the installer calls back into _OnExternalUI.
-      MSIInterop.MSIdll.InstallUIHandler UIhandler = new MSIInterop.MSIdll.InstallUIHandler(_OnExternalUI);
-      
-      // MSI logging must be switched on before the first install call, or LogAppendMsiLogFile has
-      // nothing to append.
-      m_LogSettings.LogSetMsiLogging();
-
-      // The internal UI is suppressed except for source resolution, so all progress and error
-      // messages reach _OnExternalUI instead of native dialogs.
-      MSIInterop.MSIdll.MsiSetInternalUI(MSIInterop.MSIdll.INSTALLUILEVEL.NONE | MSIInterop.MSIdll.INSTALLUILEVEL.SOURCERESONLY, ref displayHandle);
-      MSIInterop.MSIdll.MsiSetExternalUI(UIhandler, m_MessageFilter, IntPtr.Zero);
+      MSIInterop.MSIdll.InstallUIHandler UIhandler;
+      DispatcherTimer dispatcherTimer = StartInstallerProgress(cnt, out UIhandler);
 
       bool installIncomplete = false;
 
@@ -231,61 +205,8 @@ namespace Quadato.SetupManager
                     // Modify -> Target-Version higher
                     string languageAdd = GetLangFeaturesToAdd(m_UiLanguagesList, m_HelpLanguagesList, m_UiLanguagesModify, m_HelpLanguagesModify); // Get all UiLanguages and add HelpLanguages
                     string languageRem = GetLangFeaturesToRemove(m_UiLanguagesList, m_HelpLanguagesList, m_UiLanguagesModify, m_HelpLanguagesModify);
-                    string msiFeatures = GetMsiFeaturesByUuid(pi.ProductCode);
-                    // Language features are kept only when they exist in the installed package, so
-                    // ADDLOCAL and REMOVE never name a feature the package lacks.
-                    string addFeatures = GetAvailableFeatures(msiFeatures, languageAdd);
-                    string remFeatures = GetAvailableFeatures(msiFeatures, languageRem);
-
-                    // The modify path starts from the properties stored in the registry at install
-                    // time, not from what is entered in the dialog now.
-                    strCmdLine = GetPropertyStringFromRegistry(pi);
-
                     string featureString = GetFeatureString(sLanguage, GetHelpLanguageForVersion(pi.InstalledProductVersion), sFeatures);
-                    if (featureString.Length > 0)
-                    {
-                      if (strCmdLine.Length > 0) strCmdLine = strCmdLine + " ";
-                      strCmdLine = strCmdLine + featureString;
-                    }
-
-                    if (addFeatures.Length > 0)
-                    {
-                      if (strCmdLine.Length > 0) strCmdLine = strCmdLine + " ";
-                      strCmdLine = strCmdLine + "ADDLOCAL=\"" + addFeatures + "\"";
-                    }
-
-                    if (remFeatures.Length > 0)
-                    {
-                      if (strCmdLine.Length > 0) strCmdLine = strCmdLine + " ";
-                      strCmdLine = strCmdLine + "REMOVE=\"" + remFeatures + "\"";
-                    }
-
-                    // Wait until QUADATO is closed
-                    if (pi.Type == 11)
-                    {
-                      do { } while (IsQuadatoRunning(0) != 0);
-                    }
-
-                    m_ProgressInfo.Reset();
-                    pi.StatusInt = 12;
-
-                    m_LogSettings.LogFileWriteLine("[Modify] Modifying MsiPackage: " + pi.ProductCode);
-                    m_LogSettings.LogFileWriteLine("[Modify] CmdLine: " + strCmdLine);
-                    m_LogSettings.LogFileFlush();
-                    MSIInterop.MSIdll.MsiSetExternalUI(UIhandler, m_MessageFilter, IntPtr.Zero);
-                    // Reconfiguring to the default state with the built command line applies
-                    // ADDLOCAL and REMOVE without reinstalling the product.
-                    MSIInterop.MSIdll.MsiConfigureProductEx(pi.ProductCode, 999, MSIInterop.MSIdll.INSTALLSTATE.DEFAULT, strCmdLine);
-
-                    // The UI language is saved on the product afterwards, so the next modify can
-                    // compare against it.
-                    SetPropertyByUuid(pi.ProductCode, "UILanguage", sLanguage);
-
-                    pi.StatusInt = 2;
-                    m_LogSettings.LogFileFlush();
-                    m_LogSettings.LogAppendMsiLogFile();
-                    m_LogSettings.LogFileWriteLine("[Modify] Modifying MsiPackage: " + pi.ProductCode + " completed");
-                    m_LogSettings.LogFileFlush();
+                    ConfigureInstalledProduct(pi, UIhandler, featureString, languageAdd, languageRem, sLanguage);
                   }
                   else
                   {
@@ -608,6 +529,108 @@ namespace Quadato.SetupManager
     }
 
     /// <summary>
+    /// Sets the progress bar up for cnt packages, starts the timer that moves it and routes the
+    /// installer's messages to _OnExternalUI. The caller keeps UIhandler in a local until its last
+    /// Msi call and stops the returned timer.
+    /// </summary>
+    private DispatcherTimer StartInstallerProgress(int cnt, out MSIInterop.MSIdll.InstallUIHandler UIhandler)
+    {
+      m_ProgressInfoInstall.Value = 0;
+      // Each package owns a fixed 480-step slice of the bar. With 3 packages the maximum is 1440
+      // and the bar jumps to 480, 960, ... as m_ProgressPackageIndex advances.
+      m_ProgressStepsPerPackage = 480;
+      m_ProgressInfoInstall.Maximum = cnt * m_ProgressStepsPerPackage;
+      m_ProgressPackageIndex = 0;
+      m_ProgressBaseStep = 4;
+
+      DispatcherTimer dispatcherTimer = new DispatcherTimer();
+
+      // ProgressEvent runs on the UI thread every 250 ms, so the bar keeps moving while the
+      // blocking Windows Installer calls below run on this thread.
+      dispatcherTimer.Tick += new EventHandler(ProgressEvent);
+      dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 250);
+      dispatcherTimer.Start();
+
+      System.IntPtr displayHandle = IntPtr.Zero;
+
+      UIhandler = new MSIInterop.MSIdll.InstallUIHandler(_OnExternalUI);
+      
+      // MSI logging must be switched on before the first install call, or LogAppendMsiLogFile has
+      // nothing to append.
+      m_LogSettings.LogSetMsiLogging();
+
+      // The internal UI is suppressed except for source resolution, so all progress and error
+      // messages reach _OnExternalUI instead of native dialogs.
+      MSIInterop.MSIdll.MsiSetInternalUI(MSIInterop.MSIdll.INSTALLUILEVEL.NONE | MSIInterop.MSIdll.INSTALLUILEVEL.SOURCERESONLY, ref displayHandle);
+      MSIInterop.MSIdll.MsiSetExternalUI(UIhandler, m_MessageFilter, IntPtr.Zero);
+
+      return dispatcherTimer;
+    }
+
+    /// <summary>
+    /// Modifies an installed product in place: its registry properties and featureString make the
+    /// command line, with ADDLOCAL and REMOVE of those features of the comma-separated lists that
+    /// the product has.
+    /// </summary>
+    private void ConfigureInstalledProduct(ProductInfo pi, MSIInterop.MSIdll.InstallUIHandler UIhandler, string featureString, string featuresToAdd, string featuresToRemove, string sLanguage)
+    {
+      string msiFeatures = GetMsiFeaturesByUuid(pi.ProductCode);
+      // Features are kept only when they exist in the installed package, so
+      // ADDLOCAL and REMOVE never name a feature the package lacks.
+      string addFeatures = GetAvailableFeatures(msiFeatures, featuresToAdd);
+      string remFeatures = GetAvailableFeatures(msiFeatures, featuresToRemove);
+
+      // The modify path starts from the properties stored in the registry at install
+      // time, not from what is entered in the dialog now.
+      string strCmdLine = GetPropertyStringFromRegistry(pi);
+
+      if (featureString.Length > 0)
+      {
+        if (strCmdLine.Length > 0) strCmdLine = strCmdLine + " ";
+        strCmdLine = strCmdLine + featureString;
+      }
+
+      if (addFeatures.Length > 0)
+      {
+        if (strCmdLine.Length > 0) strCmdLine = strCmdLine + " ";
+        strCmdLine = strCmdLine + "ADDLOCAL=\"" + addFeatures + "\"";
+      }
+
+      if (remFeatures.Length > 0)
+      {
+        if (strCmdLine.Length > 0) strCmdLine = strCmdLine + " ";
+        strCmdLine = strCmdLine + "REMOVE=\"" + remFeatures + "\"";
+      }
+
+      // Wait until QUADATO is closed
+      if (pi.Type == 11)
+      {
+        do { } while (IsQuadatoRunning(0) != 0);
+      }
+
+      m_ProgressInfo.Reset();
+      pi.StatusInt = 12;
+
+      m_LogSettings.LogFileWriteLine("[Modify] Modifying MsiPackage: " + pi.ProductCode);
+      m_LogSettings.LogFileWriteLine("[Modify] CmdLine: " + strCmdLine);
+      m_LogSettings.LogFileFlush();
+      MSIInterop.MSIdll.MsiSetExternalUI(UIhandler, m_MessageFilter, IntPtr.Zero);
+      // Reconfiguring to the default state with the built command line applies
+      // ADDLOCAL and REMOVE without reinstalling the product.
+      MSIInterop.MSIdll.MsiConfigureProductEx(pi.ProductCode, 999, MSIInterop.MSIdll.INSTALLSTATE.DEFAULT, strCmdLine);
+
+      // The UI language is saved on the client afterwards, so the next modify can
+      // compare against it.
+      if (pi.Type == 11) SetPropertyByUuid(pi.ProductCode, "UILanguage", sLanguage);
+
+      pi.StatusInt = 2;
+      m_LogSettings.LogFileFlush();
+      m_LogSettings.LogAppendMsiLogFile();
+      m_LogSettings.LogFileWriteLine("[Modify] Modifying MsiPackage: " + pi.ProductCode + " completed");
+      m_LogSettings.LogFileFlush();
+    }
+
+    /// <summary>
     /// Removing the setup entry (index 0) is allowed only if every other installed package is
     /// checked too. Entries with status 20 are ignored.
     /// </summary>
@@ -827,6 +850,133 @@ namespace Quadato.SetupManager
       }
 
       return cnt;
+    }
+
+    /// <summary>
+    /// Modifies every checked client, server and help package (types 11, 12 and 13) in place, with
+    /// the languages and data types now checked. Language and Data_ features checked since the
+    /// start are added and those unchecked are removed. Returns false only when the user cancels
+    /// between packages.
+    /// </summary>
+    private bool ModifyApplicationComponents()
+    {
+      string sFeatures = GetFeatureStringFromList(m_DataInfoList);
+      string sLanguage = GetLanguageStringFromList(m_UiLanguagesList);
+      string featureString = GetFeatureString(sLanguage, GetLanguageStringFromList(m_HelpLanguagesList), sFeatures);
+      string featuresToAdd = GetLangFeaturesToAdd(m_UiLanguagesList, m_HelpLanguagesList, m_UiLanguagesModify, m_HelpLanguagesModify);
+      string featuresToRemove = GetLangFeaturesToRemove(m_UiLanguagesList, m_HelpLanguagesList, m_UiLanguagesModify, m_HelpLanguagesModify);
+
+      // Empty entries left by an empty list before a comma are dropped by GetAvailableFeatures.
+      foreach (DataInfo di in m_DataInfoList)
+      {
+        bool installed = FindInList(m_DataInfoModify ?? "", di.Feature);
+        if (di.Checked && !installed) featuresToAdd = featuresToAdd + ",Data_" + di.Feature;
+        if (!di.Checked && installed) featuresToRemove = featuresToRemove + ",Data_" + di.Feature;
+      }
+
+      int cnt = GetModifyPackageCount();
+
+      // The delegate is held in a local for the whole method, as in InstallApplicationComponents.
+      MSIInterop.MSIdll.InstallUIHandler UIhandler;
+      DispatcherTimer dispatcherTimer = StartInstallerProgress(cnt, out UIhandler);
+
+      foreach (ProductInfo pi in m_ProductInfoList)
+      {
+        if (pi.Checked && (pi.Type == 11 || pi.Type == 12 || pi.Type == 13))
+        {
+          if (pi.Type == 11) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
+          m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
+
+          ConfigureInstalledProduct(pi, UIhandler, featureString, featuresToAdd, featuresToRemove, sLanguage);
+
+          m_ProgressPackageIndex++;
+
+          if (Exec_gridProgressButtonCancel())
+          {
+            m_ProgressInfoInstall.Value = cnt * m_ProgressStepsPerPackage;
+            dispatcherTimer.Stop();
+            return (false);
+          }
+        }
+      }
+
+      m_ProgressInfoInstall.Value = cnt * m_ProgressStepsPerPackage;
+      dispatcherTimer.Stop();
+
+      return true;
+    }
+
+    /// <summary>
+    /// Returns every feature of the installed product, semicolon-joined.
+    /// </summary>
+    private string GetMsiFeaturesByUuid(string productCode)
+    {
+      string features = "";
+      System.Text.StringBuilder buffer = new System.Text.StringBuilder(256);
+      System.Text.StringBuilder parentbuffer = new System.Text.StringBuilder(256);
+
+      // Features are walked by index until the call returns non-zero, as in GetDataTypesByUuid.
+      for (int index = 0; MSIInterop.MSIdll.MsiEnumFeatures(productCode, index, buffer, parentbuffer) == 0; index++)
+      {
+        if (features.Length > 0) features += ";";
+        features += buffer.ToString();
+      }
+      return features;
+    }
+
+    /// <summary>
+    /// Returns, comma-separated, the features of the languages checked now but not in the list of
+    /// ids taken before the change: AVLng_{Code} for UI languages, AVHelp_{Code} for help languages.
+    /// </summary>
+    private string GetLangFeaturesToAdd(LanguageInfoList ui, LanguageInfoList help, string uiModify, string helpModify)
+    {
+      string features = GetLangFeatures(ui, uiModify, "AVLng_", true, "");
+      return GetLangFeatures(help, helpModify, "AVHelp_", true, features);
+    }
+
+    /// <summary>
+    /// The same as GetLangFeaturesToAdd for the languages unchecked now but in the list of ids taken
+    /// before the change.
+    /// </summary>
+    private string GetLangFeaturesToRemove(LanguageInfoList ui, LanguageInfoList help, string uiModify, string helpModify)
+    {
+      string features = GetLangFeatures(ui, uiModify, "AVLng_", false, "");
+      return GetLangFeatures(help, helpModify, "AVHelp_", false, features);
+    }
+
+    /// <summary>
+    /// Appends to features the prefixed code of each language whose check state is the given one
+    /// while its id is not (checked) or is (unchecked) in the list modify. A null list is empty.
+    /// </summary>
+    private string GetLangFeatures(LanguageInfoList lil, string modify, string prefix, bool check, string features)
+    {
+      foreach (LanguageInfo li in lil)
+      {
+        if (li.Checked == check && FindInList(modify ?? "", li.Id.ToString()) != check)
+        {
+          if (features.Length > 0) features += ",";
+          features += prefix + li.Code;
+        }
+      }
+      return features;
+    }
+
+    /// <summary>
+    /// Returns, comma-separated and in their order, the entries of the comma-separated features
+    /// that the semicolon-joined msiFeatures of a package hold.
+    /// </summary>
+    private string GetAvailableFeatures(string msiFeatures, string features)
+    {
+      string available = "";
+      foreach (string feature in features.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+      {
+        if (FindInList(msiFeatures, feature))
+        {
+          if (available.Length > 0) available += ",";
+          available += feature;
+        }
+      }
+      return available;
     }
   }
 }

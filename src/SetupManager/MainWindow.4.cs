@@ -192,6 +192,14 @@ namespace Quadato.SetupManager
         }
 
         /// <summary>
+        /// Checks the properties of the selected product, the ones the Properties page shows.
+        /// </summary>
+        private bool CheckApplicationProperties()
+        {
+            return CheckApplicationProperties(m_SelectedProductProperties);
+        }
+
+        /// <summary>
         /// Returns 0 if the path is valid or the field is hidden. Otherwise it returns -1 for
         /// empty, -2 for bad syntax, -4 for an unknown environment variable, -5 if the drive is not
         /// found, -6 for a drive type that is not allowed, -7 for CD-ROM and -8 for an unknown
@@ -258,6 +266,91 @@ namespace Quadato.SetupManager
                 }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Returns "" when there is room for the checked products that are not installed yet: their
+        /// program size on the drive of the program directory and their data size on the drive of
+        /// the data directory, added up where both share a drive. Otherwise it returns each drive
+        /// short of room as "{drive} {MB needed} MB", joined with ';'.
+        /// </summary>
+        private string CheckDiskSpace()
+        {
+            Dictionary<string, double> needed = new Dictionary<string, double>();
+            foreach (ProductInfo pi in m_ProductInfoList)
+            {
+                if (pi.Checked && !IsApplicationInstalled(pi.ProductCode))
+                {
+                    AddDiskSpace(needed, m_SelectedProductProperties.SystemRoot.CurrentValue, pi.PackageProgSize);
+                    AddDiskSpace(needed, m_SelectedProductProperties.DataRoot.CurrentValue, pi.PackageDataSize);
+                }
+            }
+
+            string result = "";
+            foreach (KeyValuePair<string, double> drive in needed)
+            {
+                string missing = GetMissingDiskSpace(drive.Key, drive.Value);
+                if (missing.Length > 0)
+                {
+                    if (result.Length > 0) result += ";";
+                    result += missing;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Adds mb to the drive of path. Environment variables in the path are expanded first, and a
+        /// path without a drive letter, such as a UNC path, is skipped.
+        /// </summary>
+        private void AddDiskSpace(Dictionary<string, double> needed, string path, double mb)
+        {
+            string p = Environment.ExpandEnvironmentVariables(path);
+            if (p.Length < 2 || p[1] != ':') return;
+
+            string drive = p.Substring(0, 2).ToUpper();
+            double sum = 0;
+            needed.TryGetValue(drive, out sum);
+            needed[drive] = sum + mb;
+        }
+
+        /// <summary>
+        /// Returns "" when the drive has mb free, else "{drive} {mb} MB". A drive that cannot be
+        /// read counts as short of room.
+        /// </summary>
+        private string GetMissingDiskSpace(string drive, double mb)
+        {
+            try
+            {
+                if (new DriveInfo(drive).AvailableFreeSpace >= mb * 1048576) return "";
+            }
+            catch (Exception ex)
+            {
+                m_LogSettings.LogFileWriteLine("[CheckDiskSpace] Exception: " + ex);
+            }
+            return drive + " " + String.Format("{0:0.00}", mb) + " MB";
+        }
+
+        /// <summary>
+        /// Runs before each package. Windows Installer keeps its cache on the system drive, so that
+        /// drive needs room for the program size of the checked products not installed yet. If it
+        /// has not, the Install page says so and false is returned.
+        /// </summary>
+        private bool CheckCDrive()
+        {
+            double mb = 0;
+            foreach (ProductInfo pi in m_ProductInfoList)
+            {
+                if (pi.Checked && !IsApplicationInstalled(pi.ProductCode)) mb += pi.PackageProgSize;
+            }
+
+            string missing = GetMissingDiskSpace(Path.GetPathRoot(Environment.SystemDirectory).Substring(0, 2), mb);
+            if (missing.Length == 0) return true;
+
+            m_LogSettings.LogFileWriteLine("[CheckCDrive] Not enough disk space: " + missing);
+            m_LogSettings.LogFileFlush();
+            PageInstall.SetMessage(String.Format(GetStringResource("ID_ErrorDiskSpace"), missing));
+            return false;
         }
 
         /// <summary>

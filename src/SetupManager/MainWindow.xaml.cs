@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Markup;
 using Quadato.Controls;
-using Quadato.LogFile;
 using System.Xml.Linq;
 
 namespace Quadato.SetupManager
@@ -50,22 +49,6 @@ namespace Quadato.SetupManager
 		private int				m_DlgPageCurrentIdx = 0;
 		private Brush			m_TextBoxForegroundBrush;
 		private Brush			m_LabelForegroundBrush;
-
-		#endregion
-
-		#region Layout Elements
-
-		internal System.Windows.Controls.Grid					RootGrid;
-		internal System.Windows.Controls.Image					imageApplicationLogoBack;
-		internal System.Windows.Controls.Image					imageApplicationLogo;
-		internal System.Windows.Controls.Image					dlgQUADATOLogo;
-		internal Quadato.Controls.PageSelectPackage				PageSelectPackage;
-		internal Quadato.Controls.PageSelectVersion				PageSelectVersion;
-		internal Quadato.Controls.PageLicenseAgreement			PageLicenseAgreement;
-		internal Quadato.Controls.PageProperties					PageProperties;
-		internal Quadato.Controls.PageUserExperience				PageUserExperience;
-		internal Quadato.Controls.PageInstall						PageInstall;
-		internal Quadato.Controls.PageRemove						PageRemove;
 
 		#endregion
 

@@ -131,6 +131,106 @@ namespace Quadato.SetupManager
         }
 
         /// <summary>
+        /// Builds a ProductInfo for an installed product from the registry and Windows Installer.
+        /// An installed product starts checked with status 1, any other unchecked with status 0.
+        /// </summary>
+        private ProductInfo GetProductInfoReg(string productCode)
+        {
+            ProductInfo pinfo = new ProductInfo();
+            pinfo.ProductCode = productCode;
+            pinfo.Type = Convert.ToInt32(GetPropertyByUuid(productCode, "ApplicationType"));
+            pinfo.InternalId = GetInternalIdByUuid(productCode);
+            pinfo.ProductName = GetProductIconNameOfInstalledApplication(productCode);
+            pinfo.ExternalName = GetExternalNameByUuid(productCode);
+            pinfo.ProductVersion = GetVersionOfInstalledApplication(productCode);
+            pinfo.InstalledProductVersion = pinfo.ProductVersion;
+            pinfo.TargetSystem = GetTargetSystemOfInstalledApplication(productCode);
+            pinfo.InstalledTargetSystem = pinfo.TargetSystem;
+            bool state = IsApplicationInstalled(productCode);
+            pinfo.StatusInt = state ? 1 : 0;
+            pinfo.Checked = state;
+            pinfo.Enabled = true;
+            return pinfo;
+        }
+
+        /// <summary>
+        /// Lists the products of a version to remove, one per code of the semicolon-joined list and
+        /// in its order. Returns false when the list stays empty.
+        /// </summary>
+        private bool SetProductInfoList(string productCodes, string version)
+        {
+            m_LogSettings.LogFileWriteLine("[SetProductInfoList] Version: " + version);
+            m_ProductInfoList.Clear();
+            foreach (string code in productCodes.Split(';'))
+            {
+                if (code.Length > 0)
+                    m_ProductInfoList.Add(GetProductInfoReg(code));
+            }
+            return m_ProductInfoList.Count > 0;
+        }
+
+        /// <summary>
+        /// Lists an installed product (index 0) and the installed products of its ProductCodesUsed
+        /// property, to remove or to modify. Returns false when the product is not installed. For a
+        /// removal, components another application of the same version also uses are left out, and
+        /// an installed product of that version that uses this one is listed unchecked: the removal
+        /// is then refused and false is returned.
+        /// </summary>
+        private bool SetProductInfoList(string productCode, bool remove)
+        {
+            m_ProductInfoList.Clear();
+            if (!IsApplicationInstalled(productCode))
+            {
+                m_LogSettings.LogFileWriteLine("[SetProductInfoList] Not installed: ProductCode=" + productCode);
+                m_LogSettings.LogFileFlush();
+                return false;
+            }
+
+            m_ProductInfoList.Add(GetProductInfoReg(productCode));
+            string version = GetShortVersion(m_ProductInfoList[0].InstalledProductVersion);
+            string usedByOthers = remove ? GetUsedUuids(version, productCode) : "";
+            string used = GetPropertyByUuid(productCode, "ProductCodesUsed");
+
+            if (used != null)
+            {
+                foreach (string code in used.Split(';'))
+                {
+                    if (code.Length == 0 || m_ProductInfoList.Any(p => p.ProductCode.CompareTo(code) == 0)) continue;
+                    if (!IsApplicationInstalled(code) || FindInList(usedByOthers, code)) continue;
+                    m_ProductInfoList.Add(GetProductInfoReg(code));
+                }
+            }
+
+            if (remove)
+            {
+                bool dependent = false;
+                foreach (string code in GetVersionUuids(GetRegistryBaseLM(), version).Split(';'))
+                {
+                    if (code.Length == 0 || m_ProductInfoList.Any(p => p.ProductCode.CompareTo(code) == 0)) continue;
+                    if (!IsApplicationInstalled(code)) continue;
+                    string codesUsed = GetPropertyByUuid(code, "ProductCodesUsed");
+                    if (FindInList(codesUsed ?? "", productCode))
+                    {
+                        ProductInfo pinfo = GetProductInfoReg(code);
+                        pinfo.Checked = false;
+                        m_ProductInfoList.Add(pinfo);
+                        dependent = true;
+                    }
+                }
+                if (dependent)
+                {
+                    string errString = GetRemoveApplicationComponentsErrorString();
+                    PageRemove.RemoveMessage.Text = errString;
+                    m_LogSettings.LogFileWriteLine("[SetProductInfoList] Removal refused: " + errString);
+                    m_LogSettings.LogFileFlush();
+                    return false;
+                }
+            }
+            m_LogSettings.LogFileFlush();
+            return true;
+        }
+
+        /// <summary>
         /// Recomputes the check state after installed versions are known. The versions are compared
         /// as strings, so "1.0" and "1.0.0" count as different and leave the item checked. Always
         /// returns true.
@@ -745,6 +845,36 @@ namespace Quadato.SetupManager
                 m_LogSettings.LogFileWriteLine("[GetProperty(64)] Exception: " + exc);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Gets the name of the key below the QUADATO W3 root that holds the product given by uuid,
+        /// from the 32-bit registry view first, then the 64-bit view. Returns "" if no key matches.
+        /// </summary>
+        private string GetExternalNameByUuid(string uuid)
+        {
+            foreach (RegistryKey view in new RegistryKey[] { m_RegistryLMKey32, m_RegistryLMKey64 })
+            {
+                try
+                {
+                    RegistryKey rootkey = view.OpenSubKey(m_RegQuadatoRoot);
+                    foreach (string name in rootkey.GetSubKeyNames())
+                    {
+                        RegistryKey namekey = rootkey.OpenSubKey(name);
+                        foreach (string ver in namekey.GetSubKeyNames())
+                        {
+                            RegistryKey propkey = namekey.OpenSubKey(ver + "\\InstallInfo\\Properties");
+                            if (propkey != null && uuid.CompareTo(Convert.ToString(propkey.GetValue("ProductCode"))) == 0)
+                                return name;
+                        }
+                    }
+                }
+                catch (Exception exc)
+                {
+                    m_LogSettings.LogFileWriteLine("[GetExternalName] Exception: " + exc);
+                }
+            }
+            return "";
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 
@@ -24,6 +25,15 @@ namespace Quadato.SetupManager
         public event PropertyChangedEventHandler PropertyChanged;
 
         #endregion
+
+        /// <summary>
+        /// StatusInt values the code compares against by name.
+        /// </summary>
+        public enum statusFlags
+        {
+            INSTALLED = 1,
+            UPTODATE = 20,
+        }
 
         /// <summary>
         /// 初始状态信息
@@ -767,5 +777,36 @@ namespace Quadato.SetupManager
         }
 
         #endregion
+    }
+
+    public class ProductInfoList : ObservableCollection<ProductInfo>
+    {
+    }
+
+    /// <summary>
+    /// The Type attribute of a ProductSubdir component in setup.xml.
+    /// </summary>
+    public static class ProductTypes
+    {
+        public const int License = 1;
+        public const int Platform = 10;
+        public const int Application = 11;
+        public const int PowerPack = 12;
+        public const int Database = 13;
+        public const int ProfileDB = 20;
+        public const int MntService = 97;
+        public const int Stealth_SamePlatformFeatures = 98;
+        public const int Stealth_SamePowerPackFeatures = 99;
+    }
+
+    /// <summary>
+    /// The ApplicationType value of an installed product in the registry.
+    /// </summary>
+    public static class ApplicationTypes
+    {
+        public const int Application = 11;
+        public const int PowerPack = 12;
+        public const int Database = 13;
+        public const int ProfileDB = 20;
     }
 }
