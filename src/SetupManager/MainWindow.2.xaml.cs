@@ -447,6 +447,7 @@ namespace Quadato.SetupManager
         {
             Boolean retS = false;
 
+            PageSelectVersion.SelectVersionVersion.DataContext = null;
             m_Versions.Clear();
             string versions = "";
             string versions64 = "";
@@ -504,6 +505,7 @@ namespace Quadato.SetupManager
                 retS = true;
             }
             m_LogSettings.LogFileFlush();
+            PageSelectVersion.SelectVersionVersion.DataContext = m_Versions;
             return retS;
         }
       
