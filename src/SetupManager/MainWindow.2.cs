@@ -81,9 +81,7 @@ namespace Quadato.SetupManager
                         {
                             if (ircset.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
                             {
-                                // The match is found under the 64-bit view, but the Directories
-                                // key is opened through the 32-bit view handle.
-                                ircset = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Directories");
+                                ircset = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Directories");
                                 if (ircset != null)
                                 {
                                     return ircset.GetValue(pprop).ToString();
@@ -152,9 +150,7 @@ namespace Quadato.SetupManager
                     {
                         if (ircptr.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
                         {
-                            // As in the versioned lookup, Directories is read through the 32-bit
-                            // view after a 64-bit match.
-                            ircptr = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Directories");
+                            ircptr = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Directories");
                             if (ircptr != null)
                             {
                                 return ircptr.GetValue(pprop).ToString();

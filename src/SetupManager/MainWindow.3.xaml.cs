@@ -298,7 +298,7 @@ namespace Quadato.SetupManager
           }
 
           // Mode values on the paths shown here are 1 install, 2 modify, 3 remove and 5 remove by
-          // version. The /rv path leaves the initial 0.
+          // version.
           m_InstallMode = 1; // Install mode
           // Values index m_PageButtonControl, and their order is the order that Back and Next walk
           // through the pages.
@@ -368,6 +368,9 @@ namespace Quadato.SetupManager
       }
       else if (args[1].CompareTo("/rv") == 0)
       {
+        // Set mode to remove by version
+        m_InstallMode = 5;
+
         // The versions combo = SelectVersion in this case holds just the single version
         // specified in the args due to this "requested version" mode...
         m_Versions.Add(args[2]);

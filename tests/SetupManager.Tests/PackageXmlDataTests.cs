@@ -84,6 +84,24 @@ public class PackageXmlDataTests : IDisposable
     }
 
     [Fact]
+    public void UnsetVariable_FallsBackToDriveC_AndKeepsTheLaterProperties()
+    {
+        string variable = "SETUPTEST_UNSET_" + Guid.NewGuid().ToString("N");
+
+        var data = Load(
+            "<ProductInfo><Info Name='Company'>Northwind</Info></ProductInfo>" +
+            "<ExportedProperties>" +
+            "<Property Name='P200' Type='200'>" + variable + "</Property>" +
+            "<Property Name='P303' Type='303'>" + variable + "</Property>" +
+            "<Property Name='P0' Type='0'>literal</Property>" +
+            "</ExportedProperties>");
+
+        Assert.Equal(Path.Combine("c:", "Northwind", "O_Data"), data.GetData("P200"));
+        Assert.Equal(Path.Combine("c:", "Northwind", "Settings"), data.GetData("P303"));
+        Assert.Equal("literal", data.GetData("P0"));
+    }
+
+    [Fact]
     public void Measurement_TakesTheSecondValueForUsEnglish()
     {
         CultureInfo culture = CultureInfo.CurrentUICulture;

@@ -292,7 +292,7 @@ namespace Quadato.Installer.XmlData {
 		}
 
 		/// <summary>
-		/// The "c:" default holds only if the call throws; an unset variable returns null.
+		/// An unset or empty variable gives "c:", as in GetDataFromEnvlist.
 		/// </summary>
 		private string GetDataFromEnv(string env) {
 			string path = "c:";
@@ -301,6 +301,10 @@ namespace Quadato.Installer.XmlData {
 				path = Environment.GetEnvironmentVariable(env);
 			}
 			catch{
+			}
+
+			if ((null == path) || (0 == path.Length)) {
+				path = "c:";
 			}
 
 			return path;
