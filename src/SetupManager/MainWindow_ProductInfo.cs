@@ -187,8 +187,13 @@ namespace Quadato.SetupManager
             }
 
             m_ProductInfoList.Add(GetProductInfoReg(productCode));
-            string version = GetShortVersion(m_ProductInfoList[0].InstalledProductVersion);
-            string usedByOthers = remove ? GetUsedUuids(version, productCode) : "";
+            string version = "";
+            string usedByOthers = "";
+            if (remove)
+            {
+                version = GetShortVersion(m_ProductInfoList[0].InstalledProductVersion);
+                usedByOthers = GetUsedUuids(version, productCode);
+            }
             string used = GetPropertyByUuid(productCode, "ProductCodesUsed");
 
             if (used != null)
