@@ -744,28 +744,11 @@ namespace Quadato.SetupManager
     }
     private bool RemoveApplicationComponents()
     {
-      System.IntPtr displayHandle = IntPtr.Zero;
-
-      MSIInterop.MSIdll.InstallUIHandler UIhandler = new MSIInterop.MSIdll.InstallUIHandler(_OnExternalUI);
-
-      m_LogSettings.LogSetMsiLogging();
-
-      MSIInterop.MSIdll.MsiSetInternalUI(MSIInterop.MSIdll.INSTALLUILEVEL.NONE | MSIInterop.MSIdll.INSTALLUILEVEL.SOURCERESONLY, ref displayHandle);
-      MSIInterop.MSIdll.MsiSetExternalUI(UIhandler, m_MessageFilter, IntPtr.Zero);
-
       int i;
       int cntR = GetRemovePackageCount();
 
-      m_ProgressInfoInstall.Value = 0;
-      m_ProgressStepsPerPackage = 480;
-      m_ProgressInfoInstall.Maximum = cntR * m_ProgressStepsPerPackage;
-      m_ProgressPackageIndex = 0;
-      m_ProgressBaseStep = 4;
-
-      DispatcherTimer dispatcherTimer = new DispatcherTimer();
-      dispatcherTimer.Tick += new EventHandler(ProgressEvent);
-      dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 250);
-      dispatcherTimer.Start();
+      MSIInterop.MSIdll.InstallUIHandler UIhandler;
+      DispatcherTimer dispatcherTimer = StartInstallerProgress(cntR, out UIhandler);
 
       // Packages are removed in reverse list order, so the setup entry at index 0 goes last.
       for (i = m_ProductInfoList.Count - 1; i >= 0; i--)
