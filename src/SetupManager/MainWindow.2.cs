@@ -903,15 +903,8 @@ namespace Quadato.SetupManager
                     // used, provided that package exists.
                     if(m_HelpPackageLanguageList.Count == 0 && IsHelpPackageOnDisk(list,"1033") == true) // fallback option:always English help
                     {
-                        LanguageInfo LangInfo = new LanguageInfo(null);
-                        string str;
-                        LangInfo.Id = 1033;
+                        LanguageInfo LangInfo = GetLanguageInfo("1033");
                         LangInfo.Checked = true;
-                        LangInfo.Enabled = true;
-                        str = "ID_LangName_1033";
-                        LangInfo.Name = GetStringResource(str);
-                        str = "ID_LangCode_1033";
-                        LangInfo.Code = GetStringResource(str);
                         m_HelpPackageLanguageList.Add(LangInfo);
                     }
 
