@@ -373,9 +373,9 @@ namespace Quadato.SetupManager
 
         // The versions combo = SelectVersion in this case holds just the single version
         // specified in the args due to this "requested version" mode...
+        PageSelectVersion.SelectVersionVersion.DataContext = null;
         m_Versions.Add(args[2]);
         m_Versions.Selected = 0;
-        PageSelectVersion.SelectVersionVersion.DataContext = null;
         NewVersion();
         m_DlgPageIdxList.Add(4);        // 4: Remove
 

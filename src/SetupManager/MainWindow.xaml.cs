@@ -219,6 +219,7 @@ namespace Quadato.SetupManager
             switch (originalString)
             {
                 case "ComboBox":
+                    if (((ComboBox)e.OriginalSource).SelectedIndex < 0) break;
                     if (((ComboBox)e.OriginalSource).Name.CompareTo("SelectPackageTarget") == 0)
                     {
                         NewTarget();
