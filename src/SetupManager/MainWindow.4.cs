@@ -334,7 +334,8 @@ namespace Quadato.SetupManager
         /// <summary>
         /// Runs before each package. Windows Installer keeps its cache on the system drive, so that
         /// drive needs room for the program size of the checked products not installed yet. If it
-        /// has not, the Install page says so and false is returned.
+        /// has not, the Install page says so, the out-of-disk state is set as the installer's own
+        /// message sets it, and false is returned.
         /// </summary>
         private bool CheckCDrive()
         {
@@ -350,6 +351,8 @@ namespace Quadato.SetupManager
             m_LogSettings.LogFileWriteLine("[CheckCDrive] Not enough disk space: " + missing);
             m_LogSettings.LogFileFlush();
             PageInstall.SetMessage(String.Format(GetStringResource("ID_ErrorDiskSpace"), missing));
+            m_OutOfDiskSpace = true;
+            m_FinalMessageId = 1;
             return false;
         }
 
