@@ -22,11 +22,11 @@ namespace Quadato.Controls
         public PageUserExperience()
         {
             InitializeComponent();
+            // Opted in by default. IsChecked binds two-way, so ticking writes back here, but this
+            // property raises no change notification, so it is set before the binding reads it.
+            ParticipateUserExperience = true;
             // The checkbox binding names no source, so it resolves against this control.
             this.DataContext = this;
-            // Opted in by default. IsChecked binds two-way, so ticking writes back here, but this
-            // property raises no change notification.
-            ParticipateUserExperience = true;
         }
 
 

@@ -233,10 +233,11 @@ namespace MSIInterop
 
         /// <summary>
         /// logMode combines INSTALLLOGMODE bits and logAttr combines INSTALLLOGATTRIBUTES bits. The
-        /// setting applies to installations started later in this process.
+        /// setting applies to installations started later in this process. Returns a Windows error
+        /// code, where 0 is success.
         /// </summary>
         [DllImport("msi", CharSet = CharSet.Auto)]
-        public static extern INSTALLSTATE MsiEnableLog(
+        public static extern int MsiEnableLog(
             int logMode,
             [In] [MarshalAs(UnmanagedType.LPTStr)] string logFile,
             int logAttr);
