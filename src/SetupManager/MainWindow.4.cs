@@ -233,6 +233,10 @@ namespace Quadato.SetupManager
                         return -2;
                     }
                 }
+                if (path.Length == 0) return -1;
+                // Only a drive letter or a backslash can start a valid path (see the regex below),
+                // and DriveInfo throws on any other first character.
+                if (!Regex.IsMatch(path, @"^[a-zA-Z\\]")) return -2;
                 // Paths beginning with a backslash, such as UNC paths, skip the drive check.
                 if (path.Substring(0, 1).CompareTo(@"\") != 0)
                 {
@@ -391,6 +395,7 @@ namespace Quadato.SetupManager
                 basepath = m_SelectedProductProperties.DataRoot.CurrentValue + @"\" + m_SelectedProductInfo.ExternalName + @"\" + m_SelectedProductInfo.ProductVersion;
             else if (mode == 2)
                 basepath = m_SelectedProductProperties.DataRootWrk.CurrentValue;
+            basepath = Environment.ExpandEnvironmentVariables(basepath);
             foreach (DataInfo di in m_DataInfoList)
             {
                 string path_sub = "";

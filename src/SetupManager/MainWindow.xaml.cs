@@ -87,7 +87,7 @@ namespace Quadato.SetupManager
 
 		private void SelectAddonPath()
 		{
-			m_SelectedProductProperties.AddonRoot.IsVisible = false;
+			m_SelectedProductProperties.AddonRoot.IsVisible = true;
 		}
 
 		private void SelectUiLanguage()
