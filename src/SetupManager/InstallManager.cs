@@ -548,6 +548,7 @@ namespace Quadato.SetupManager
                     if (reg.GetValue("LogMsiMsg").ToString().CompareTo("true") == 0)
                         LogMsiMsg = true;
                 }
+                reg.Close();
             }
         }
 
@@ -581,6 +582,7 @@ namespace Quadato.SetupManager
                 reg.SetValue("LogMsiMsg", "true");
             else
                 reg.SetValue("LogMsiMsg", "false");
+            reg.Close();
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace Quadato.SetupManager
                         {
                             // CompareTo is culture-sensitive and case-sensitive, so the stored
                             // ProductCode must match the uuid's exact spelling and letter case.
-                            if (ircset.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                            if (Convert.ToString(ircset.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
                                 ircset = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Directories");
                                 if (ircset != null)
@@ -59,8 +59,8 @@ namespace Quadato.SetupManager
             catch (Exception exObj)
             {
                 // Any exception ends the whole 32-bit pass, including a missing root key (key is
-                // null) or a culture key without a ProductCode value, so later versions in this
-                // view are never checked.
+                // null), so later versions in this view are never checked. A culture key without a
+                // ProductCode value is only passed over.
                 m_LogSettings.LogFileWriteLine("[GetProperty(32)] Exception: " + exObj);
             }
 
@@ -79,7 +79,7 @@ namespace Quadato.SetupManager
                         ircset = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Properties");
                         if (ircset != null)
                         {
-                            if (ircset.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                            if (Convert.ToString(ircset.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
                                 ircset = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Directories");
                                 if (ircset != null)
@@ -118,7 +118,7 @@ namespace Quadato.SetupManager
                     ircptr = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
-                        if (ircptr.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (Convert.ToString(ircptr.GetValue("ProductCode")).CompareTo(uuid) == 0)
                         {
                             ircptr = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Directories");
                             if (ircptr != null)
@@ -148,7 +148,7 @@ namespace Quadato.SetupManager
                     ircptr = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
-                        if (ircptr.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (Convert.ToString(ircptr.GetValue("ProductCode")).CompareTo(uuid) == 0)
                         {
                             ircptr = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Directories");
                             if (ircptr != null)

@@ -174,10 +174,12 @@ namespace Quadato.SetupManager
                         return DoEventActionStart(message);
 
                     case 0x9000000L:
-                        // The action-data tick is applied before DoEventActionData runs. Step is
-                        // negative when the bar counts down, so Value moves in the direction set
-                        // by the last type '0' progress message.
-                        m_ProgressInfo.Value += m_ProgressInfo.Step;
+                        // The action-data tick is applied before DoEventActionData runs, unless a
+                        // type '1' progress message turned such ticks off. Step is negative when
+                        // the bar counts down, so Value moves in the direction set by the last
+                        // type '0' progress message.
+                        if (m_ProgressInfo.EnableActionData)
+                            m_ProgressInfo.Value += m_ProgressInfo.Step;
                         return DoEventActionData(message);
 
                     case 0xA000000L:
@@ -220,11 +222,12 @@ namespace Quadato.SetupManager
                                 }
                                 break;
                             case '2':
-                                // Subtype '2' adds ticks only after a type '0' message has set a
-                                // non-zero Maximum. Ticks that arrive earlier are dropped.
+                                // Subtype '2' moves the bar by its ticks, down for a backward bar,
+                                // only after a type '0' message has set a non-zero Maximum. Ticks
+                                // that arrive earlier are dropped.
                                 if (m_ProgressInfo.Maximum != 0d)
                                 {
-                                    m_ProgressInfo.Value += Convert.ToDouble(progress[1]);
+                                    m_ProgressInfo.Value += m_ProgressInfo.Up ? Convert.ToDouble(progress[1]) : -1d * Convert.ToDouble(progress[1]);
                                 }
                                 break;
                         }
@@ -534,10 +537,8 @@ namespace Quadato.SetupManager
                             v += regVer.GetValue("Minor").ToString();
                             v += ".";
                             v += regVer.GetValue("Type").ToString();
-                            // The duplicate check is a substring test. A version that appears
-                            // inside a longer one already in the list, for example "5.2.1" inside
-                            // "15.2.1", is skipped as well.
-                            if (s.IndexOf(v) == -1)
+                            // A version already in the ';'-separated list is skipped.
+                            if ((";" + s + ";").IndexOf(";" + v + ";") == -1)
                             {
                                 if (s.Length > 0)
                                 {

@@ -698,6 +698,7 @@ namespace Quadato.SetupManager
             m_LogSettings.LogFileWriteLine("[RemoveHelp] Exception adding value to list: " + ex2);
           }
         }
+        k.Close();
 
         foreach (String m in langProductCodes)
         {

@@ -294,11 +294,10 @@ namespace Quadato.SetupManager
                                 RegistryKey k4 = k2.OpenSubKey(k3);
                                 if (k4 != null)
                                 {
-                                    // k5 is not null-checked. A product folder without
-                                    // InstallInfo\Properties throws and aborts the whole scan, and
-                                    // the method then returns "".
+                                    // A product folder without InstallInfo\Properties or a
+                                    // ProductCode value gives "" and is passed over.
                                     RegistryKey k5 = k4.OpenSubKey("InstallInfo\\Properties");
-                                    string pcode = k5.GetValue("ProductCode").ToString();
+                                    string pcode = (k5 != null) ? Convert.ToString(k5.GetValue("ProductCode")) : "";
                                     if (productcode.CompareTo(pcode) == 0)
                                     {
                                         retn = k5.GetValue(propertyname).ToString();

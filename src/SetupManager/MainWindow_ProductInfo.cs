@@ -100,11 +100,11 @@ namespace Quadato.SetupManager
                 pinfo.InstalledProductVersion = GetVersionOfInstalledApplication(pinfo.ProductCode);
                 pinfo.InstalledTargetSystem = GetTargetSystemOfInstalledApplication(pinfo.ProductCode);
                 // For Type 1, a newer package version forces the product checked and disables the
-                // checkbox, so the update cannot be deselected. Both versions must parse as
-                // System.Version: a null or malformed installed version throws out of this method.
-                if (pinfo.Type == 1)
+                // checkbox, so the update cannot be deselected. An installed version that cannot be
+                // read leaves the product unchecked and enabled.
+                System.Version a;
+                if (pinfo.Type == 1 && System.Version.TryParse(pinfo.InstalledProductVersion, out a))
                 {
-                    System.Version a = new System.Version(pinfo.InstalledProductVersion);
                     System.Version b = new System.Version(pinfo.ProductVersion);
                     if (b.CompareTo(a) > 0)
                     {
@@ -804,10 +804,10 @@ namespace Quadato.SetupManager
                         regkey32np = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties");
                         if (regkey32np != null)
                         {
-                            // A Properties key without a ProductCode, or a match without pprop,
-                            // throws. That abandons the rest of the current view, and the search
-                            // goes on in the next view.
-                            if (regkey32np.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                            // A Properties key without a ProductCode is passed over. A match
+                            // without pprop throws. That abandons the rest of the current view,
+                            // and the search goes on in the next view.
+                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
                                 return regkey32np.GetValue(pprop).ToString();
                             }
@@ -837,7 +837,7 @@ namespace Quadato.SetupManager
                         regkey32np = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties");
                         if (regkey32np != null)
                         {
-                            if (regkey32np.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
                                 return regkey32np.GetValue(pprop).ToString();
                             }
@@ -909,7 +909,7 @@ namespace Quadato.SetupManager
                         regkey32np = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties", true);
                         if (regkey32np != null)
                         {
-                            if (regkey32np.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
                                 if (regkey32np.GetValue(pprop) != null)
                                 {
@@ -941,7 +941,7 @@ namespace Quadato.SetupManager
                         regkey32np = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties", true);
                         if (regkey32np != null)
                         {
-                            if (regkey32np.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
                                 if (regkey32np.GetValue(pprop) != null)
                                 {
@@ -978,7 +978,7 @@ namespace Quadato.SetupManager
                     regkey32e = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\" + regpath + "\\InstallInfo\\Properties");
                     if (regkey32e != null)
                     {
-                        if (regkey32e.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (Convert.ToString(regkey32e.GetValue("ProductCode")).CompareTo(uuid) == 0)
                         {
                             return regkey32e.GetValue(pprop).ToString();
                         }
@@ -999,7 +999,7 @@ namespace Quadato.SetupManager
                     regkey32e = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\" + regpath + "\\InstallInfo\\Properties");
                     if (regkey32e != null)
                     {
-                        if (regkey32e.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (Convert.ToString(regkey32e.GetValue("ProductCode")).CompareTo(uuid) == 0)
                         {
                             return regkey32e.GetValue(pprop).ToString();
                         }
