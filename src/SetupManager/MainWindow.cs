@@ -282,25 +282,25 @@ namespace Quadato.SetupManager
                 RegistryKey rootkey = GetRegistryBaseLM().OpenSubKey(m_RegQuadatoRoot);
                 if (rootkey != null)
                 {
-                    foreach (string k1 in rootkey.GetSubKeyNames())
+                    foreach (string productName in rootkey.GetSubKeyNames())
                     {
                         // The nested scan opens subkeys relative to the root, unlike the version
                         // getters, which build full literal paths.
-                        RegistryKey k2 = rootkey.OpenSubKey(k1);
-                        if (k2 != null)
+                        RegistryKey productKey = rootkey.OpenSubKey(productName);
+                        if (productKey != null)
                         {
-                            foreach (string k3 in k2.GetSubKeyNames())
+                            foreach (string versionName in productKey.GetSubKeyNames())
                             {
-                                RegistryKey k4 = k2.OpenSubKey(k3);
-                                if (k4 != null)
+                                RegistryKey versionKey = productKey.OpenSubKey(versionName);
+                                if (versionKey != null)
                                 {
                                     // A product folder without InstallInfo\Properties or a
                                     // ProductCode value gives "" and is passed over.
-                                    RegistryKey k5 = k4.OpenSubKey("InstallInfo\\Properties");
-                                    string pcode = (k5 != null) ? Convert.ToString(k5.GetValue("ProductCode")) : "";
+                                    RegistryKey propertiesKey = versionKey.OpenSubKey("InstallInfo\\Properties");
+                                    string pcode = (propertiesKey != null) ? Convert.ToString(propertiesKey.GetValue("ProductCode")) : "";
                                     if (productcode.CompareTo(pcode) == 0)
                                     {
-                                        retn = k5.GetValue(propertyname).ToString();
+                                        retn = propertiesKey.GetValue(propertyname).ToString();
                                         // The break leaves only the inner loop. The outer loop
                                         // keeps scanning, so a later match with the same product
                                         // code would overwrite retn.

@@ -206,7 +206,7 @@ namespace Quadato.SetupManager
 
 		#endregion
 
-        #region ComboBox changed Evnent Handler
+        #region ComboBox changed Event Handler
 
         /// <summary>
         /// ComboBox changes bubble up to the root grid and are dispatched by control name, so a

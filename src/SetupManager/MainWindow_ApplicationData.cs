@@ -300,15 +300,15 @@ namespace Quadato.SetupManager
             strspc = temp.Split(':');
             string neededkb = strspc[1];
             neededkb = neededkb.TrimStart(new char[] { ' ' });
-            string avaiablekb = strspc[2];
-            avaiablekb = avaiablekb.TrimStart(new char[] { ' ' });
+            string availablekb = strspc[2];
+            availablekb = availablekb.TrimStart(new char[] { ' ' });
             strspc = neededkb.Split(' ');
             neededkb = strspc[0];
-            strspc = avaiablekb.Split(' ');
-            avaiablekb = strspc[0];
+            strspc = availablekb.Split(' ');
+            availablekb = strspc[0];
 
             String strErrorDiskSpaceKb = (String)Application.Current.FindResource("ID_ErrorDiskSpaceKb");
-            String strMessageToShow = String.Format(strErrorDiskSpaceKb, rname, neededkb, avaiablekb);
+            String strMessageToShow = String.Format(strErrorDiskSpaceKb, rname, neededkb, availablekb);
 
             PageInstall.SetMessage(strMessageToShow);
            
@@ -454,13 +454,13 @@ namespace Quadato.SetupManager
             m_Versions.Clear();
             string versions = "";
             string versions64 = "";
-            string measure = "";
+            string win32Suffix = "";
             if (Environment.Is64BitOperatingSystem)
             {
                 // On a 64-bit OS the 32-bit registry view is read into versions and the 64-bit
                 // view into versions64. Only the 32-bit entries get the " (Win32)" suffix, which
                 // tells them apart in the list.
-                measure = " (Win32)";
+                win32Suffix = " (Win32)";
                 versions = GetProductVersions(m_RegistryLMKey32, versions);
 
 
@@ -492,7 +492,7 @@ namespace Quadato.SetupManager
                 string[] s = versions.Split(new char[] { ';' });
                 foreach (String v in s)
                 {
-                    vlist.Add(v + measure);
+                    vlist.Add(v + win32Suffix);
                 }
             }
             // This is an ordinal string sort, not a version sort, so "10.0.1" comes before

@@ -427,7 +427,7 @@ namespace Quadato.SetupManager
             return false;
         }
 
-        private string GetProductIconNameOfInstalledApplication(string pcode)
+        private string GetDisplayNameOfInstalledApplication(string pcode)
         {
             string o;
             // The 32-bit registry view is tried first. An entry there without a DisplayName falls
@@ -489,7 +489,7 @@ namespace Quadato.SetupManager
             return "";
         }
 
-        private string GetStandardPath300ff(string env)
+        private string GetStandardWorkOrSettingsRoot(string env)
         {
             string s = null;
             try
@@ -506,7 +506,7 @@ namespace Quadato.SetupManager
             return s;
         }
 
-        private string GetStandardPath100ff(string env)
+        private string GetStandardSystemRoot(string env)
         {
             string s = null;
             // A value like "A;B" lists alternatives, and the first is the default. Only for
@@ -543,7 +543,7 @@ namespace Quadato.SetupManager
             return s;
         }
 
-        private string GetStandardPath200ff(string env)
+        private string GetStandardDataRoot(string env)
         {
             string s = null;
             try
@@ -558,7 +558,7 @@ namespace Quadato.SetupManager
             return s;
         }
 
-        private string GetStandardReg500ff(string regkey, string regvaluename, string defaultvalue)
+        private string GetStandardCompanyCode(string regkey, string regvaluename, string defaultvalue)
         {
             string s = null;
             // The default is returned when the value is absent, and null when the key does not
@@ -578,7 +578,7 @@ namespace Quadato.SetupManager
             return s;
         }
 
-        private string GetStandardVal600ff(string valuelist)
+        private string GetStandardMeasurement(string valuelist)
         {
             string s = null;
             // Outer separators are trimmed, so ";a;b;" splits into "a" and "b". The second entry
@@ -674,7 +674,7 @@ namespace Quadato.SetupManager
                             else s = GetStringResource("ID_ErrorQuadatoRunningInstall");
                         s = string.Format(s, proc.MainWindowTitle);
                     }
-                    MessageBoxResult MessageBoxResult = MessageBoxResult.None;
+                    MessageBoxResult answer = MessageBoxResult.None;
                     if (mode == 0)
                     {
                         MessageBox.Show(s, c, MessageBoxButton.OK);
@@ -682,8 +682,8 @@ namespace Quadato.SetupManager
                     }
                     else if (mode == 1)
                     {
-                        MessageBoxResult = MessageBox.Show(s, c, MessageBoxButton.OKCancel);
-                        if (MessageBoxResult == MessageBoxResult.OK) return 1; else Close();
+                        answer = MessageBox.Show(s, c, MessageBoxButton.OKCancel);
+                        if (answer == MessageBoxResult.OK) return 1; else Close();
                     }
                 }
             }

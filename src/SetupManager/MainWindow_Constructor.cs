@@ -119,12 +119,12 @@ namespace Quadato.SetupManager
        */
       // Determining the path of the current executed assembly
       Assembly executingAssembly = Assembly.GetExecutingAssembly();
-      // Location is the full file path including the file name, despite the variable name. The
-      // folder is taken from it below.
-      string assemblyDirectory = executingAssembly.Location;
+      // Location is the full file path including the file name. The folder is taken from it
+      // below.
+      string assemblyLocation = executingAssembly.Location;
 
       // Converting the path of the assembly to its directory
-      FileInfo assemblyFileInfo   = new FileInfo(assemblyDirectory);
+      FileInfo assemblyFileInfo   = new FileInfo(assemblyLocation);
       DirectoryInfo assemblyDir   = assemblyFileInfo.Directory;
 
       // Constructing the real path
@@ -260,13 +260,13 @@ namespace Quadato.SetupManager
        */
       int nLines = args.Length;
       // The joined text includes the executable path and ends with a trailing space.
-      String args2 = "";
+      String argumentLine = "";
       foreach (var arg in args)
       {
-        args2 += arg;
-        args2 +=  " ";
+        argumentLine += arg;
+        argumentLine +=  " ";
       }
-      m_LogSettings.LogFileWriteLine("[Initialize] " + "Arguments: " + args2);
+      m_LogSettings.LogFileWriteLine("[Initialize] " + "Arguments: " + argumentLine);
       m_LogSettings.LogFileWriteLine("[Initialize] " + "DisplayLanguage: Id=" + m_SystemLanguageId);
       m_LogSettings.LogFileFlush();
 
@@ -666,9 +666,9 @@ namespace Quadato.SetupManager
         if (folderBrowserDialog.ShowDialog() == WF.DialogResult.OK) 
           startString = folderBrowserDialog.SelectedPath.ToString();
       }
-      catch (Exception e4)
+      catch (Exception e)
       {
-        m_LogSettings.LogFileWriteLine("[selectFolder] " + "Exception(c): " + e4);
+        m_LogSettings.LogFileWriteLine("[selectFolder] " + "Exception(c): " + e);
         m_LogSettings.LogFileFlush();
       }
 

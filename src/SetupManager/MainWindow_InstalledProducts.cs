@@ -170,7 +170,7 @@ namespace Quadato.SetupManager
         }
 
         /// <summary>
-        /// Gets the internal identitfier of an application specified by a given uuid from registry
+        /// Gets the internal identifier of an application specified by a given uuid from registry
         /// </summary>
         private string GetInternalIdByUuid(string uuid)
         {
@@ -636,7 +636,7 @@ namespace Quadato.SetupManager
             string ErrString = GetStringResource("ID_LabErrorInstalled");
             // The resource string must hold a {0} placeholder for the product name. The version is
             // then appended in parentheses, for example "... (3.2)".
-            ErrString = String.Format(ErrString, GetProductIconNameOfInstalledApplication(m_SelectedProductInfo.ProductCode));
+            ErrString = String.Format(ErrString, GetDisplayNameOfInstalledApplication(m_SelectedProductInfo.ProductCode));
             ErrString = ErrString + " (" + GetVersionOfInstalledApplication(m_SelectedProductInfo.ProductCode) + ")";
             return ErrString;
         }

@@ -22,9 +22,9 @@ namespace Quadato.SetupManager
             pinfo.IsTrial = false;
             pinfo.Type = Convert.ToInt32(comp.Attribute("Type").Value);
             pinfo.Subdir = comp.Value;
-            var query2 = from Info in compdata.Element("Settings").Element("ProductInfo").Descendants("Info")
+            var infos = from Info in compdata.Element("Settings").Element("ProductInfo").Descendants("Info")
                          select Info;
-            foreach (XElement x in query2)
+            foreach (XElement x in infos)
             {
                 string prop = x.Attribute("Name").Value;
                 // Each Info element is matched by its Name attribute. Unknown names are ignored.
@@ -57,8 +57,8 @@ namespace Quadato.SetupManager
                     // PackageSize is still formatted.
                     pinfo.PackageProgSize = 0;
                     pinfo.PackageDataSize = 0;
-                    string resTemp = x.Value.Trim(new char[] { ';' });
-                    string[] splitSizes = resTemp.Split(new char[] { ';' });
+                    string sizes = x.Value.Trim(new char[] { ';' });
+                    string[] splitSizes = sizes.Split(new char[] { ';' });
                     try
                     {
                         pinfo.PackageProgSize = Convert.ToDouble(splitSizes[0]) / 1048576; // string to double
@@ -69,10 +69,10 @@ namespace Quadato.SetupManager
                         m_LogSettings.LogFileWriteLine("[GetProductInfoXml] Exception: " + exc);
                         m_LogSettings.LogFileFlush();
                     }
-                    double tempPsize = pinfo.PackageProgSize + pinfo.PackageDataSize;
+                    double totalSize = pinfo.PackageProgSize + pinfo.PackageDataSize;
                     // The number is formatted with the current culture, so the decimal separator
                     // follows the machine's locale.
-                    pinfo.PackageSize = String.Format("{0:0.00}" , tempPsize);
+                    pinfo.PackageSize = String.Format("{0:0.00}" , totalSize);
                 }
                 if (0 == prop.CompareTo("TargetSystem")) pinfo.TargetSystem = x.Value;
             }
@@ -140,7 +140,7 @@ namespace Quadato.SetupManager
             pinfo.ProductCode = productCode;
             pinfo.Type = Convert.ToInt32(GetPropertyByUuid(productCode, "ApplicationType"));
             pinfo.InternalId = GetInternalIdByUuid(productCode);
-            pinfo.ProductName = GetProductIconNameOfInstalledApplication(productCode);
+            pinfo.ProductName = GetDisplayNameOfInstalledApplication(productCode);
             pinfo.ExternalName = GetExternalNameByUuid(productCode);
             pinfo.ProductVersion = GetVersionOfInstalledApplication(productCode);
             pinfo.InstalledProductVersion = pinfo.ProductVersion;
@@ -598,11 +598,11 @@ namespace Quadato.SetupManager
                                 {
                                     if (m_SelectedProductInfo.Type == 99 || m_SelectedProductInfo.Type == 98)
                                     {
-                                        propval = GetStandardPath300ff(defval) + "\\" + pinfo.Company;
+                                        propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company;
                                     }
                                     else
                                     {
-                                        propval = GetStandardPath300ff(defval) + "\\" + pinfo.Company + "\\Data";
+                                        propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Data";
                                     }
                                 }
                                 break;
@@ -610,21 +610,21 @@ namespace Quadato.SetupManager
                                 propval = GetCompanyConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
-                                    propval = GetStandardPath300ff(defval) + "\\" + pinfo.Company + "\\Settings";
+                                    propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Settings";
                                 }
                                 break;
                             case 302:
                                 propval = GetStationConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
-                                    propval = GetStandardPath300ff(defval) + "\\" + pinfo.Company + "\\Settings";
+                                    propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Settings";
                                 }
                                 break;
                             case 303:
                                 propval = GetUserConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
-                                    propval = GetStandardPath300ff(defval) + "\\" + pinfo.Company + "\\Settings";
+                                    propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Settings";
                                 }
                                 break;
                             case 100:
@@ -641,7 +641,7 @@ namespace Quadato.SetupManager
                                 }
                                 if (propval == null)
                                 {
-                                    propval = GetStandardPath100ff(defval) + "\\" + pinfo.Company;
+                                    propval = GetStandardSystemRoot(defval) + "\\" + pinfo.Company;
                                 }
                                 break;
                             case 200:
@@ -657,12 +657,12 @@ namespace Quadato.SetupManager
                                 {
                                     if (m_SelectedProductInfo.Type == 99 || m_SelectedProductInfo.Type == 98)
                                     {
-                                        propval = GetStandardPath200ff(defval) + "\\" + pinfo.Company;
+                                        propval = GetStandardDataRoot(defval) + "\\" + pinfo.Company;
                                     }
                                     else
                                     {
                                         // Only non-extern types append "\O_Data" to the data root.
-                                        propval = GetStandardPath200ff(defval) + "\\" + pinfo.Company + "\\O_Data";
+                                        propval = GetStandardDataRoot(defval) + "\\" + pinfo.Company + "\\O_Data";
                                     }
                                 }
                                break;
@@ -672,11 +672,11 @@ namespace Quadato.SetupManager
                                 {
                                     // DefaultKey and DefaultValue are read only for type 500, so
                                     // only these properties need those attributes.
-                                    propval = GetStandardReg500ff(defval, x.Attribute("DefaultKey").Value, x.Attribute("DefaultValue").Value);
+                                    propval = GetStandardCompanyCode(defval, x.Attribute("DefaultKey").Value, x.Attribute("DefaultValue").Value);
                                 }
                                 break;
                             case 600: 
-                                propval = GetStandardVal600ff(defval);
+                                propval = GetStandardMeasurement(defval);
                                 break;
                             case 700: 
                                 propval = defval;
@@ -755,7 +755,7 @@ namespace Quadato.SetupManager
                                 propval = GetSystemRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
-                                    propval = GetStandardPath100ff(defval) + "\\" + pinfo.Company;
+                                    propval = GetStandardSystemRoot(defval) + "\\" + pinfo.Company;
                                 }
                                 break;
                             default:
