@@ -519,10 +519,9 @@ namespace Quadato.SetupManager
             // The key is HKLM\<regroot>\Setup.
             string rootPath = _regQuadatoRoot + "\\" + "Setup";
 
-            RegistryKey reg = null;
             // The key opens read-only. If it is missing the result is null, and the defaults above
             // stand.
-            reg = Registry.LocalMachine.OpenSubKey(rootPath);
+            RegistryKey reg = Registry.LocalMachine.OpenSubKey(rootPath);
             if (reg != null)
             {
                 if (reg.GetValue("LogAppend") != null)
@@ -556,11 +555,10 @@ namespace Quadato.SetupManager
         {
             string rootPath = _regQuadatoRoot + "\\" + "Setup";
 
-            RegistryKey reg = null;
             // This opens or creates the key for writing, which needs rights to HKLM and throws
             // without them. The values are written as lowercase strings to match what
             // LogFileGetConfig compares.
-            reg = Registry.LocalMachine.CreateSubKey(rootPath);
+            RegistryKey reg = Registry.LocalMachine.CreateSubKey(rootPath);
             
             if (LogAppend)
                 reg.SetValue("LogAppend", "true");

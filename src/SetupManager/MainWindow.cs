@@ -427,8 +427,7 @@ namespace Quadato.SetupManager
 
         private string GetCompanyCodeForVersion(string version)
         {
-            string retn = GetPropertyForVersion("CompanyCode", version, 11);
-            return retn;
+            return GetPropertyForVersion("CompanyCode", version, 11);
         }
 
         private bool GetLastInstalledVersion(string regpath, ref string regvers)

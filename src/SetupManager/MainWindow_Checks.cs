@@ -36,7 +36,6 @@ namespace Quadato.SetupManager
             // Holds distinct error codes in first-seen order, so several bad fields with the same
             // fault produce that message only once.
             List<int> err = new List<int>();
-            err.Clear();
 
             // Check SystemRoot
             PageProperties.PropertiesError.Visibility = Visibility.Hidden;
@@ -406,8 +405,7 @@ namespace Quadato.SetupManager
                     path_sub = basepath + "\\" + feature_content + "\\QUADATO\\";
                 else if (mode == 2)
                     path_sub = basepath + "\\" + feature_content + "\\" + m_SelectedProductProperties.CustomerCode.CurrentValue + "\\";
-                string p = "";
-                p = path_sub + di.MaxPath;
+                string p = path_sub + di.MaxPath;
                 if (p.Length > maxpath.Length) maxpath = p;
             }
             if (maxpath.Length > 243)
@@ -563,7 +561,7 @@ namespace Quadato.SetupManager
             string s = null;
             // The default is returned when the value is absent, and null when the key does not
             // exist. Both null and empty results become "Company name".
-            s = (string)Microsoft.Win32.Registry.GetValue(regkey, regvaluename, (object)defaultvalue);
+            s = (string)Microsoft.Win32.Registry.GetValue(regkey, regvaluename, defaultvalue);
             if (s == null)
             {
                 s = "Company name";

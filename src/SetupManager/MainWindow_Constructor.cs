@@ -258,7 +258,6 @@ namespace Quadato.SetupManager
        *    Setup /remove
        *    Setup /modify
        */
-      int nLines = args.Length;
       // The joined text includes the executable path and ends with a trailing space.
       String argumentLine = "";
       foreach (var arg in args)
@@ -664,7 +663,7 @@ namespace Quadato.SetupManager
         folderBrowserDialog.ShowNewFolderButton = true;
 
         if (folderBrowserDialog.ShowDialog() == WF.DialogResult.OK) 
-          startString = folderBrowserDialog.SelectedPath.ToString();
+          startString = folderBrowserDialog.SelectedPath;
       }
       catch (Exception e)
       {
@@ -759,7 +758,7 @@ namespace Quadato.SetupManager
       try
       {
         int lc = 0;
-        for (lc = (int)m_ProductInfoList.Count - 1; lc >= 0; lc--)
+        for (lc = m_ProductInfoList.Count - 1; lc >= 0; lc--)
         {
           m_ProductInfoList[lc].Enabled = ena;
         }

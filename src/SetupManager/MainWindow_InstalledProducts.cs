@@ -21,19 +21,15 @@ namespace Quadato.SetupManager
             // 32-bit view. Keys are laid out as root\version\culture\InstallInfo\Properties and
             // \Directories.
             RegistryKey key = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot);
-            string ver;
             RegistryKey irclocal;
-            string culture;
             RegistryKey ircset;
             try
             {
-                foreach (string keyVer in key.GetSubKeyNames())
+                foreach (string ver in key.GetSubKeyNames())
                 {
-                    ver = keyVer;
                     irclocal = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot + "\\" + ver);
-                    foreach (string cul in irclocal.GetSubKeyNames())
+                    foreach (string culture in irclocal.GetSubKeyNames())
                     {
-                        culture = cul;
                         ircset = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Properties");
                         // A culture key without a Properties subkey is skipped rather than treated
                         // as a miss for the whole version.
@@ -69,13 +65,11 @@ namespace Quadato.SetupManager
             key = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot);
             try
             {
-                foreach (string keyVer in key.GetSubKeyNames())
+                foreach (string ver in key.GetSubKeyNames())
                 {
-                    ver = keyVer;
                     irclocal = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot + "\\" + ver);
-                    foreach (string cul in irclocal.GetSubKeyNames())
+                    foreach (string culture in irclocal.GetSubKeyNames())
                     {
-                        culture = cul;
                         ircset = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot + "\\" + ver + "\\" + culture + "\\InstallInfo\\Properties");
                         if (ircset != null)
                         {
@@ -108,13 +102,11 @@ namespace Quadato.SetupManager
             // Same two-view search as GetDirectoryByUuid, but the layout has no culture level:
             // root\ver\InstallInfo\Properties.
             RegistryKey key = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot);
-            string ver;
             RegistryKey ircptr;
             try
             {
-                foreach (string keyVer in key.GetSubKeyNames())
+                foreach (string ver in key.GetSubKeyNames())
                 {
-                    ver = keyVer;
                     ircptr = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
@@ -141,10 +133,9 @@ namespace Quadato.SetupManager
             key = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot);
             try
             {
-                foreach (string keyVer in key.GetSubKeyNames())
+                foreach (string ver in key.GetSubKeyNames())
                 {
 
-                    ver = keyVer;
                     ircptr = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + ver + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
@@ -191,15 +182,13 @@ namespace Quadato.SetupManager
         {
             string myuuids = "";
             RegistryKey key = null;
-            string culture = null;
             RegistryKey ircset = null;
             string arctype = null;
             try
             {
                 key = GetRegistryBaseLM().OpenSubKey(m_RegQuadatoRoot);
-                foreach (string keyCul in key.GetSubKeyNames())
+                foreach (string culture in key.GetSubKeyNames())
                 {
-                    culture = keyCul;
                     ircset = GetRegistryBaseLM().OpenSubKey(m_RegQuadatoRoot + "\\" + culture + "\\" + version + "\\InstallInfo\\Properties");
                     if (ircset != null)
                     {
@@ -261,12 +250,12 @@ namespace Quadato.SetupManager
             // master_lang at its empty default.
             if (lt.CompareTo("UiLanguageInfo") == 0)
             {
-                feature_prefix = (@"AVLng_");
+                feature_prefix = "AVLng_";
                 master_lang = GetPropertyByUuid(uuid, "UILanguage");
             }
             else if (lt.CompareTo("HelpLanguageInfo") == 0)
             {
-                feature_prefix = (@"AVHelp_");
+                feature_prefix = "AVHelp_";
                 master_lang = GetPropertyByUuid(uuid, "HelpLanguage");
             }
             // Trailing or leading ";" is removed so that master_langs[0] is the first real entry.
@@ -496,7 +485,6 @@ namespace Quadato.SetupManager
         {
             string myuuids = "";
             RegistryKey key;
-            string culture;
             RegistryKey ircptr;
             bool isProduct;
             try
@@ -504,13 +492,12 @@ namespace Quadato.SetupManager
                 key = root.OpenSubKey(m_RegQuadatoRoot);
 
                 // three passes, first collect all generic applications
-                foreach (string keyCul in key.GetSubKeyNames())
+                foreach (string culture in key.GetSubKeyNames())
                 {
-                    culture = keyCul;
                     // This uses a literal path, not m_RegQuadatoRoot, and the culture\version
                     // order. The culture list comes from m_RegQuadatoRoot, so the two must name
                     // the same key.
-                    ircptr = root.OpenSubKey(("Software\\QUADATO\\QUADATO W3\\" + culture + "\\" + version + "\\InstallInfo\\Properties"));
+                    ircptr = root.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + culture + "\\" + version + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
                         // Any type other than UPDATE_ONLY or SETUP_ONLY counts as a product, and
@@ -547,10 +534,9 @@ namespace Quadato.SetupManager
                 }
                 
                 // second pass, collect all components of generic applications
-                foreach (string keyCul in key.GetSubKeyNames())
+                foreach (string culture in key.GetSubKeyNames())
                 {
-                    culture = keyCul;
-                    ircptr = root.OpenSubKey(("Software\\QUADATO\\QUADATO W3\\" + culture + "\\" + version + "\\InstallInfo\\Properties"));
+                    ircptr = root.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + culture + "\\" + version + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
                         try
@@ -584,10 +570,9 @@ namespace Quadato.SetupManager
                 }
 
                 // third pass, collect all support modules
-                foreach (string keyCul in key.GetSubKeyNames())
+                foreach (string culture in key.GetSubKeyNames())
                 {
-                    culture = keyCul;
-                    ircptr = root.OpenSubKey(("Software\\QUADATO\\QUADATO W3\\" + culture + "\\" + version + "\\InstallInfo\\Properties"));
+                    ircptr = root.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + culture + "\\" + version + "\\InstallInfo\\Properties");
                     if (ircptr != null)
                     {
                         try
@@ -794,7 +779,7 @@ namespace Quadato.SetupManager
                         m_LogSettings.LogFileFlush();
                         // The external UI handler is set again before each install so that
                         // progress messages matching m_MessageFilter reach iuihdl.
-                        MSIdll.MsiSetExternalUI(iuihdl, m_MessageFilter, (IntPtr)0);
+                        MSIdll.MsiSetExternalUI(iuihdl, m_MessageFilter, IntPtr.Zero);
                         // The result of the install call is ignored, and the method always returns
                         // true.
                         MSIdll.MsiInstallProduct(pack.PackagePathName, "");
@@ -858,8 +843,7 @@ namespace Quadato.SetupManager
                                 xdoc
                                 .Descendants("Settings")
                                 .Descendants("ProductInfo")
-                                .Descendants("Info")
-                                .Select(x => x);
+                                .Descendants("Info");
                             HelpPackageInfo package = new HelpPackageInfo();
                             foreach (XElement element in settings)
                             {
@@ -891,9 +875,8 @@ namespace Quadato.SetupManager
                     // The list is rebuilt on each call. It holds the checked UI languages that
                     // have a help package on the setup media.
                     m_HelpPackageLanguageList.Clear();
-                    foreach (LanguageInfo l in m_UiLanguagesList)
+                    foreach (LanguageInfo lang in m_UiLanguagesList)
                     { 
-                        LanguageInfo lang = l;
                         if(lang.Checked == true && IsHelpPackageOnDisk(list,lang.Id.ToString()) == true)
                         {
                              m_HelpPackageLanguageList.Add(lang);
@@ -911,9 +894,8 @@ namespace Quadato.SetupManager
                     // install packages
                     if (install == true)
                     {
-                        foreach (LanguageInfo l in m_HelpPackageLanguageList)
+                        foreach (LanguageInfo lang in m_HelpPackageLanguageList)
                         {
-                            LanguageInfo lang = l;
                             InstallHelpPackage(list, lang.Id.ToString(), iuihdl);
                         }
                     }

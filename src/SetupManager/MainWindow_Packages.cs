@@ -69,9 +69,9 @@ namespace Quadato.SetupManager
             case 1: // E3.x Hotline-Line
               // This matches only the internal ids "2000", "2001" and "2002"; any other type-1
               // entry falls through without doing anything.
-              if (pi.InternalId.CompareTo(Convert.ToString(2000)) == 0 ||
-                  pi.InternalId.CompareTo(Convert.ToString(2001)) == 0 ||
-                  pi.InternalId.CompareTo(Convert.ToString(2002)) == 0) // Only if E3x is selected
+              if (pi.InternalId.CompareTo("2000") == 0 ||
+                  pi.InternalId.CompareTo("2001") == 0 ||
+                  pi.InternalId.CompareTo("2002") == 0) // Only if E3x is selected
               {
                 m_ProgressBaseStep = 6;
 
@@ -477,7 +477,7 @@ namespace Quadato.SetupManager
             // licence configurator still runs against the DataRoot of the installed product.
             if (pi.Type == 1) // View
             {
-                if (pi.InternalId.CompareTo(Convert.ToString(2000)) == 0) // E3x CustomHelp only
+                if (pi.InternalId.CompareTo("2000") == 0) // E3x CustomHelp only
                 {
                     string licenseOption3 = "NO";
                     if (m_SelectedProductInfo.InternalId.CompareTo("20") == 0) licenseOption3 = "View"; // Server

@@ -408,10 +408,9 @@ namespace Quadato.SetupManager
                         m_SelectedProductProperties.SystemRoot.LastValue = pathfromvalue;
                     }
 
-                    string tempaddon = "";
                     // The addon root has no registry fallback. Only an override sets it, and that
                     // also flags AddonPath in the log settings.
-                    tempaddon = GetAlternativeRegisterAddonRoot(m_SelectedProductInfo.ProductVersion);
+                    string tempaddon = GetAlternativeRegisterAddonRoot(m_SelectedProductInfo.ProductVersion);
                     if (tempaddon != null)
                     {
                         m_SelectedProductProperties.AddonRoot.LastValue = tempaddon;
@@ -465,8 +464,7 @@ namespace Quadato.SetupManager
                         m_SelectedProductProperties.DataRootWrk.LastValue = pathfromvalue;
                     }
   
-                    string tempcc = "";
-                    tempcc = GetCompanyConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);               
+                    string tempcc = GetCompanyConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);               
                     if (tempcc != null)
                     {
                         m_SelectedProductProperties.CompanySettings.LastValue = tempcc;
@@ -479,8 +477,7 @@ namespace Quadato.SetupManager
                         m_SelectedProductProperties.CompanySettings.LastValue = pathfromvalue;
                     }
                     
-                    string tempsc = "";
-                    tempsc = GetStationConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
+                    string tempsc = GetStationConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                     if (tempsc != null)
                     {
                         m_SelectedProductProperties.StationSettings.LastValue = tempsc;
@@ -493,8 +490,7 @@ namespace Quadato.SetupManager
                         m_SelectedProductProperties.StationSettings.LastValue = pathfromvalue;
                     }
                     
-                    string tempus = "";
-                    tempus = GetUserConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
+                    string tempus = GetUserConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                     if (tempus != null)
                     {
                         m_SelectedProductProperties.UserSettings.LastValue = tempus;

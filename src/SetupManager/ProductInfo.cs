@@ -243,40 +243,39 @@ namespace Quadato.SetupManager
                 // when two texts are equal the later, higher code wins: equal texts for 10 and 11
                 // give 11. In the same way, an empty display text overrides code 0. Text matching
                 // none leaves the code unchanged, yet both notifications are still raised.
-                string v = value;
-                if (0 == v.CompareTo(""))
+                if (0 == value.CompareTo(""))
                 {
                     m_Status = 0;
                 }
-                if (0 == v.CompareTo(m_Status_1))
+                if (0 == value.CompareTo(m_Status_1))
                 {
                     m_Status = 1;
                 }
-                if (0 == v.CompareTo(m_Status_2))
+                if (0 == value.CompareTo(m_Status_2))
                 {
                     m_Status = 2;
                 }
-                if (0 == v.CompareTo(m_Status_4))
+                if (0 == value.CompareTo(m_Status_4))
                 {
                     m_Status = 4;
                 }
-                if (0 == v.CompareTo(m_Status_10))
+                if (0 == value.CompareTo(m_Status_10))
                 {
                     m_Status = 10;
                 }
-                if (0 == v.CompareTo(m_Status_11))
+                if (0 == value.CompareTo(m_Status_11))
                 {
                     m_Status = 11;
                 }
-                if (0 == v.CompareTo(m_Status_12))
+                if (0 == value.CompareTo(m_Status_12))
                 {
                     m_Status = 12;
                 }
-                if (0 == v.CompareTo(m_Status_20))
+                if (0 == value.CompareTo(m_Status_20))
                 {
                     m_Status = 20;
                 }
-                if (0 == v.CompareTo(m_Status_30))
+                if (0 == value.CompareTo(m_Status_30))
                 {
                     m_Status = 30;
                 }

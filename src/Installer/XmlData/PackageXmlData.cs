@@ -361,9 +361,7 @@ namespace Quadato.Installer.XmlData {
 		/// Null or empty becomes "0"; any other text passes through unchanged.
 		/// </summary>
 		private string GetOnlineHelp(string value) {
-			string val = null;
-
-			val = value;
+			string val = value;
 			if (null == val)
 				val = "0";
 
