@@ -231,7 +231,7 @@ namespace Quadato.SetupManager
 
         private string GetDataRootForVersion(string version)
         {
-            return GetDirectoryForVersion("DataRoot", version, 11, false);
+            return GetDirectoryForVersion("DataRoot", version, ApplicationTypes.Application, false);
         }
 
         private string GetExternDataRootForVersion(string version)
@@ -243,7 +243,7 @@ namespace Quadato.SetupManager
         {
             // This is the only directory getter besides the alternative addon root that keeps the
             // full path. The extern work-root variant below strips the last segment.
-            return GetDirectoryForVersion("DataRootWork", version, 11, true);
+            return GetDirectoryForVersion("DataRootWork", version, ApplicationTypes.Application, true);
         }
 
         private string GetExternDataRootWorkForVersion(string version)
@@ -253,22 +253,22 @@ namespace Quadato.SetupManager
 
         private string GetUserConfigurationsRootForVersion(string version) 
         {
-            return GetDirectoryForVersion("UserConfigurationsRoot", version, 11, false);   
+            return GetDirectoryForVersion("UserConfigurationsRoot", version, ApplicationTypes.Application, false);   
         }
    
         private string GetStationConfigurationsRootForVersion(string version) 
         {
-            return GetDirectoryForVersion("StationConfigurationsRoot", version, 11, false);
+            return GetDirectoryForVersion("StationConfigurationsRoot", version, ApplicationTypes.Application, false);
         }
    
         private string GetCompanyConfigurationsRootForVersion(string version) 
         {
-            return GetDirectoryForVersion("CompanyConfigurationsRoot", version, 11, false);
+            return GetDirectoryForVersion("CompanyConfigurationsRoot", version, ApplicationTypes.Application, false);
         }
 
         private string GetAlternativeRegisterAddonRoot(string version)
         {
-            return GetDirectoryForVersion("AlternativeRegisterAddonRoot", version, 11, true);
+            return GetDirectoryForVersion("AlternativeRegisterAddonRoot", version, ApplicationTypes.Application, true);
         }
 
         private string GetPropertyForProductCode(string productcode, string propertyname)
@@ -402,32 +402,32 @@ namespace Quadato.SetupManager
 
         private string GetUILanguageForVersion(string version)
         {
-            return GetPropertyForVersion("UILanguage", version, 11);
+            return GetPropertyForVersion("UILanguage", version, ApplicationTypes.Application);
         }
 
         private string GetHelpLanguageForVersion(string version)
         {
-            return GetPropertyForVersion("HelpLanguage", version, 11);
+            return GetPropertyForVersion("HelpLanguage", version, ApplicationTypes.Application);
         }
 
         private string GetMeasurementForVersion(string version)
         {
-            return GetPropertyForVersion("Measurement", version, 11);
+            return GetPropertyForVersion("Measurement", version, ApplicationTypes.Application);
         }
 
         private string GetOnlineHelpForVersion(string version)
         {
-            return GetPropertyForVersion("OnlineHelp", version, 11);
+            return GetPropertyForVersion("OnlineHelp", version, ApplicationTypes.Application);
         }
 
         private string GetDataTypesForVersion(string version)
         {
-            return GetPropertyForVersion("DataTypes", version, 11);
+            return GetPropertyForVersion("DataTypes", version, ApplicationTypes.Application);
         }
 
         private string GetCompanyCodeForVersion(string version)
         {
-            return GetPropertyForVersion("CompanyCode", version, 11);
+            return GetPropertyForVersion("CompanyCode", version, ApplicationTypes.Application);
         }
 
         private bool GetLastInstalledVersion(string regpath, ref string regvers)
@@ -568,7 +568,7 @@ namespace Quadato.SetupManager
                 val += m_SelectedProductProperties.SystemRoot.PropertyName + "=\"" + m_SelectedProductProperties.SystemRoot.CurrentValue + "\\" + pi.ExternalName +"\"";
 
             // Only product types 10 and 11 pass an addon root.
-            if (pi.Type == 11 || pi.Type == 10)
+            if (pi.Type == ProductTypes.Application || pi.Type == 10)
             {
 				if( m_SelectedProductProperties.AddonRoot.PropertyName.Length > 0 )
 				{

@@ -104,7 +104,7 @@ namespace Quadato.SetupManager
 			// A UI language change always marks the Type 11 products as checked.
 			foreach (ProductInfo productInfo in m_ProductInfoList)
 			{
-				if (productInfo.Type == 11)
+				if (productInfo.Type == ProductTypes.Application)
 					productInfo.Checked = true;
 			}
 		}
@@ -126,7 +126,7 @@ namespace Quadato.SetupManager
 			{
 				// All products except Types 1 and 11 are re-checked whenever a feature row
 				// changes.
-				if (productInfo.Type != 11 && productInfo.Type != 1)
+				if (productInfo.Type != ProductTypes.Application && productInfo.Type != 1)
 					productInfo.Checked = true;
 			}
 		}
@@ -178,7 +178,7 @@ namespace Quadato.SetupManager
 			}
 			foreach (ProductInfo productInfo in m_ProductInfoList)
 			{
-				if (productInfo.Type == 11)
+				if (productInfo.Type == ProductTypes.Application)
 					productInfo.Checked = true;
 			}
 		}
@@ -199,7 +199,7 @@ namespace Quadato.SetupManager
 			// Unchecking a feature row also sets Checked to true, just as checking does.
 			foreach (ProductInfo productInfo in m_ProductInfoList)
 			{
-				if (productInfo.Type != 11 && productInfo.Type != 1)
+				if (productInfo.Type != ProductTypes.Application && productInfo.Type != 1)
 					productInfo.Checked = true;
 			}
 		}

@@ -177,14 +177,14 @@ namespace Quadato.SetupManager
               {
                 // The client package (type 11) uses a base step of 2, and every other type uses 4.
                 // ProgressEvent is expected to read this value for the current package.
-                if (pi.Type == 11) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
+                if (pi.Type == ProductTypes.Application) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
 
                 if (IsApplicationInstalled(pi.ProductCode))
                 {
                   m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
 
                   // Wait until QUADATO is closed
-                  if (pi.Type == 11)
+                  if (pi.Type == ProductTypes.Application)
                   {
                     // These loops spin on the UI thread until IsQuadatoRunning(0) returns 0.
                     // Neither the timer nor the window gets a chance to run while the loop spins.
@@ -199,7 +199,7 @@ namespace Quadato.SetupManager
 
                   // Only the Revision parts are compared. When the installed revision is higher,
                   // the package is modified in place instead of being removed and reinstalled.
-                  if (pi.Type == 11 && installedVersion.Revision > availableVersion.Revision)
+                  if (pi.Type == ProductTypes.Application && installedVersion.Revision > availableVersion.Revision)
                   {
                     InstallHelpPackages(pi.TargetSystem, UIhandler, false); // Update existing Help-Packages
                     // Modify -> Target-Version higher
@@ -211,7 +211,7 @@ namespace Quadato.SetupManager
                   else
                   {
                     // Remove Help-Packages
-                    if (pi.Type == 11)
+                    if (pi.Type == ProductTypes.Application)
                     {
                       // Help packages are removed before their client package, because
                       // RemoveHelpPackages reads their product codes from the client's registry
@@ -291,7 +291,7 @@ namespace Quadato.SetupManager
                       featureString;
 
                     // Wait until QUADATO is closed
-                    if (pi.Type == 11)
+                    if (pi.Type == ProductTypes.Application)
                     {
                       do { } while (IsQuadatoRunning(0) != 0);
                     }
@@ -310,7 +310,7 @@ namespace Quadato.SetupManager
                     m_LogSettings.LogFileWriteLine("[Install] Installing MsiPackage: " + strPathname + " completed");
                     m_LogSettings.LogFileFlush();
 
-                    if (pi.Type == 11)
+                    if (pi.Type == ProductTypes.Application)
                     {
                         InstallHelpPackages(pi.TargetSystem, UIhandler, true); // Install or update existing Help-Packages
                     }
@@ -603,7 +603,7 @@ namespace Quadato.SetupManager
       }
 
       // Wait until QUADATO is closed
-      if (pi.Type == 11)
+      if (pi.Type == ProductTypes.Application)
       {
         do { } while (IsQuadatoRunning(0) != 0);
       }
@@ -621,7 +621,7 @@ namespace Quadato.SetupManager
 
       // The UI language is saved on the client afterwards, so the next modify can
       // compare against it.
-      if (pi.Type == 11) SetPropertyByUuid(pi.ProductCode, "UILanguage", sLanguage);
+      if (pi.Type == ProductTypes.Application) SetPropertyByUuid(pi.ProductCode, "UILanguage", sLanguage);
 
       pi.StatusInt = 2;
       m_LogSettings.LogFileFlush();
@@ -756,20 +756,20 @@ namespace Quadato.SetupManager
       {
         if (m_ProductInfoList[i].Checked == true)
         {
-          if (m_ProductInfoList[i].Type == 11) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
+          if (m_ProductInfoList[i].Type == ProductTypes.Application) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
 
           if (IsApplicationInstalled(m_ProductInfoList[i].ProductCode.ToString()) == true)
           {
             m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
 
             // Wait until QUADATO is closed
-            if (m_ProductInfoList[i].Type == 11)
+            if (m_ProductInfoList[i].Type == ProductTypes.Application)
             {
               do { } while (IsQuadatoRunning(0) != 0);
             }
 
             // Remove Help-Packages
-            if (m_InstallMode == 3 && m_ProductInfoList[i].Type == 11)
+            if (m_InstallMode == 3 && m_ProductInfoList[i].Type == ProductTypes.Application)
             {
               RemoveHelpPackages(m_ProductInfoList[i], UIhandler);
             }
@@ -826,7 +826,7 @@ namespace Quadato.SetupManager
       {
         if (pi.Checked)
         {
-          if (pi.Type == 11 || pi.Type == 12 || pi.Type == 13)
+          if (pi.Type == ProductTypes.Application || pi.Type == 12 || pi.Type == 13)
           {
             cnt++;
           }
@@ -866,9 +866,9 @@ namespace Quadato.SetupManager
 
       foreach (ProductInfo pi in m_ProductInfoList)
       {
-        if (pi.Checked && (pi.Type == 11 || pi.Type == 12 || pi.Type == 13))
+        if (pi.Checked && (pi.Type == ProductTypes.Application || pi.Type == 12 || pi.Type == 13))
         {
-          if (pi.Type == 11) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
+          if (pi.Type == ProductTypes.Application) m_ProgressBaseStep = 2; else m_ProgressBaseStep = 4;
           m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
 
           ConfigureInstalledProduct(pi, UIhandler, featureString, featuresToAdd, featuresToRemove, sLanguage);

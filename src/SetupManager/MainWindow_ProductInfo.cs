@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.Win32;
+using Quadato.Installer.XmlData;
 
 namespace Quadato.SetupManager
 {
@@ -252,14 +253,14 @@ namespace Quadato.SetupManager
                     if (pinfo.ProductVersion.CompareTo(pinfo.InstalledProductVersion) == 0) pinfo.Checked = false; 
                 }
                 else
-                    if (pinfo.Type == 11 || pinfo.Type == 20 || pinfo.Type == 13 || pinfo.Type == 12)
+                    if (pinfo.Type == ProductTypes.Application || pinfo.Type == 20 || pinfo.Type == 13 || pinfo.Type == 12)
                 {
                     pinfo.Checked = true; 
                     if (pinfo.ProductVersion.CompareTo(pinfo.InstalledProductVersion) == 0) pinfo.Checked = false; 
                     // For Type 11 only the fourth component, Revision, is compared. An installed
                     // revision above the package's stops a downgrade even when the major parts
                     // differ. A version with only three parts has Revision -1.
-                    if (pinfo.Type == 11)
+                    if (pinfo.Type == ProductTypes.Application)
                     {
                         System.Version a = new System.Version(0, 0, 0, 0);
                         if (pinfo.InstalledProductVersion != null) a = new System.Version(pinfo.InstalledProductVersion);
@@ -575,10 +576,10 @@ namespace Quadato.SetupManager
                         // value. Any other type keeps an empty value.
                         switch (proptype)
                         {
-                            case 0:
+                            case (int)PackageXmlData.PropertyType.Unknown:
                                 propval = defval;
                                 break;
-                            case 300:
+                            case (int)PackageXmlData.PropertyType.DataRootWrk:
                                 if (m_SelectedProductInfo.Type == 99 || m_SelectedProductInfo.Type == 98)
                                 {
                                     propval = GetExternDataRootWorkForVersion(m_SelectedProductInfo.ProductVersion);
@@ -602,28 +603,28 @@ namespace Quadato.SetupManager
                                     }
                                 }
                                 break;
-                            case 301:
+                            case (int)PackageXmlData.PropertyType.CompanySettings:
                                 propval = GetCompanyConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
                                     propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Settings";
                                 }
                                 break;
-                            case 302:
+                            case (int)PackageXmlData.PropertyType.StationSettings:
                                 propval = GetStationConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
                                     propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Settings";
                                 }
                                 break;
-                            case 303:
+                            case (int)PackageXmlData.PropertyType.UserSettings:
                                 propval = GetUserConfigurationsRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
                                     propval = GetStandardWorkOrSettingsRoot(defval) + "\\" + pinfo.Company + "\\Settings";
                                 }
                                 break;
-                            case 100:
+                            case (int)PackageXmlData.PropertyType.SystemRoot:
                                 if (m_SelectedProductInfo.Type == 99 || m_SelectedProductInfo.Type == 98)
                                 {
                                     // Type 99 and 98 read different system-root overrides. Neither
@@ -640,7 +641,7 @@ namespace Quadato.SetupManager
                                     propval = GetStandardSystemRoot(defval) + "\\" + pinfo.Company;
                                 }
                                 break;
-                            case 200:
+                            case (int)PackageXmlData.PropertyType.DataRoot:
                                 if (m_SelectedProductInfo.Type == 99 || m_SelectedProductInfo.Type == 98)
                                 {
                                     propval = GetExternDataRootForVersion(m_SelectedProductInfo.ProductVersion);
@@ -662,7 +663,7 @@ namespace Quadato.SetupManager
                                     }
                                 }
                                break;
-                            case 500: 
+                            case (int)PackageXmlData.PropertyType.CompanyCode: 
                                 propval = GetCompanyCodeForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
@@ -671,10 +672,10 @@ namespace Quadato.SetupManager
                                     propval = GetStandardCompanyCode(defval, x.Attribute("DefaultKey").Value, x.Attribute("DefaultValue").Value);
                                 }
                                 break;
-                            case 600: 
+                            case (int)PackageXmlData.PropertyType.Measurement: 
                                 propval = GetStandardMeasurement(defval);
                                 break;
-                            case 700: 
+                            case (int)PackageXmlData.PropertyType.OnlineHelp: 
                                 propval = defval;
                                 break;
                             default:
@@ -744,10 +745,10 @@ namespace Quadato.SetupManager
 
                         switch (proptype)
                         {
-                            case 0:
+                            case (int)PackageXmlData.PropertyType.Unknown:
                                 propval = defval;
                                 break;
-                            case 100:
+                            case (int)PackageXmlData.PropertyType.SystemRoot:
                                 propval = GetSystemRootForVersion(m_SelectedProductInfo.ProductVersion);
                                 if (propval == null)
                                 {
