@@ -633,7 +633,7 @@ namespace Quadato.SetupManager
         {
             m_SelectedProductProperties.IsLastVersionSelectable = false;
             bool rc = false;
-            string strLangs = "";
+            string lastVersion = "";
 
             m_ProductInfoList.Clear();
             m_SelectedProductProperties.Clear();
@@ -675,10 +675,10 @@ namespace Quadato.SetupManager
                             foreach (var Component in Components)
                             {
                                 XElement xmlComponent = Component;
-                                XAttribute EPVersioning = xmlComponent.Attribute("Name");
-                                if (EPVersioning != null)
+                                XAttribute componentName = xmlComponent.Attribute("Name");
+                                if (componentName != null)
                                 {
-                                    if (0 == EPVersioning.Value.CompareTo("ProductSubdir"))
+                                    if (0 == componentName.Value.CompareTo("ProductSubdir"))
                                     {
                                         iCounter++;
                                     }
@@ -697,10 +697,10 @@ namespace Quadato.SetupManager
                         foreach (var Component in Components)
                         {
                             XElement xmlComponent = Component;
-                            XAttribute EPVersioning = xmlComponent.Attribute("Name");
-                            if (EPVersioning != null)
+                            XAttribute componentName = xmlComponent.Attribute("Name");
+                            if (componentName != null)
                             {
-                                if (0 == EPVersioning.Value.CompareTo("ProductSubdir"))
+                                if (0 == componentName.Value.CompareTo("ProductSubdir"))
                                 {
                                     ProductInfo productInfo = new ProductInfo();
                                     productInfo.Copy(GetProductInfoXml(xmlComponent));
@@ -852,14 +852,14 @@ namespace Quadato.SetupManager
                                             {
                                                 // Check for modify - last installed version can only modified
                                                 bFirst = false;
-                                                strLangs = productInfoXml.ProductVersion;
+                                                lastVersion = productInfoXml.ProductVersion;
                                                 // This is an assignment, not a comparison. The flag
                                                 // stores whether a last installed version was found,
-                                                // and strLangs then holds that version for the
+                                                // and lastVersion then holds that version for the
                                                 // registry path.
-                                                if (m_SelectedProductProperties.IsLastVersionSelectable = GetLastInstalledVersion(productInfoXml.RegistryPath, ref strLangs))
+                                                if (m_SelectedProductProperties.IsLastVersionSelectable = GetLastInstalledVersion(productInfoXml.RegistryPath, ref lastVersion))
                                                 {
-                                                    SetApplicationPropertiesLastVersion(productInfoXml.RegistryPath+@"\"+strLangs);
+                                                    SetApplicationPropertiesLastVersion(productInfoXml.RegistryPath+@"\"+lastVersion);
                                                 }
                                                 // The XML properties are applied after the
                                                 // last-version properties. The choice between them
@@ -943,7 +943,7 @@ namespace Quadato.SetupManager
                         // A data type is checked when the installed target list contains it. Types
                         // already in the list are never unchecked, so checks from different
                         // packages add up.
-                        String targetPath = GetDataTypesByUuid(productInfo.ProductCode);
+                        String installedDataTypes = GetDataTypesByUuid(productInfo.ProductCode);
                         String sAllDataTypes = GetPropertyByUuid(productInfo.ProductCode, "AvailableDataTypes");
                         // Get all available data types
                         string[] sDataTypes = sAllDataTypes.Split(';');
@@ -958,7 +958,7 @@ namespace Quadato.SetupManager
                                     di.Feature = s;
                                     string resourceName = "ID_Data_" + s;
                                     di.Name = GetStringResource(resourceName);
-                                    if (FindInList(targetPath, s)) di.Checked = true;
+                                    if (FindInList(installedDataTypes, s)) di.Checked = true;
                                     di.Enabled = true;
                                     m_DataInfoList.Add(di);
                                 }
@@ -968,7 +968,7 @@ namespace Quadato.SetupManager
                                     {
                                         if (di.Feature.CompareTo(s) == 0)
                                         {
-                                            if (FindInList(targetPath, s)) di.Checked = true;
+                                            if (FindInList(installedDataTypes, s)) di.Checked = true;
                                         }
                                     }
                                 }

@@ -605,7 +605,7 @@ namespace Quadato.SetupManager
             // Check Access Database Engine Runtime
             CheckAccessDbEngine();
             // The index is guarded because Selected is negative when no target system is chosen.
-            // The result may be overwritten below, and line 466 shows whatever text is left.
+            // The result may be overwritten below, and the last line shows whatever text is left.
             if (m_TargetSystems.Selected >= 0) PageSelectPackage.SelectPackageError.Text = CheckAccessDbEngine(m_TargetSystems.ValueList[m_TargetSystems.Selected]);
 
             string r = "";

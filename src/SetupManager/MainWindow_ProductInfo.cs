@@ -781,32 +781,32 @@ namespace Quadato.SetupManager
         /// </summary>
         private string GetPropertyByUuid(string uuid, string pprop)
         {
-            RegistryKey regkey32 = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot);
+            RegistryKey rootKey = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot);
             string regpath = "";
-            RegistryKey regkey32e;
-            string regkey32n;
-            RegistryKey regkey32np;
+            RegistryKey productKey;
+            string versionName;
+            RegistryKey propertiesKey;
             try
             {
-                string[] regsubkeys2 = regkey32.GetSubKeyNames();
-                for (int j = 0; j < regsubkeys2.Length; ++j)
+                string[] productNames = rootKey.GetSubKeyNames();
+                for (int j = 0; j < productNames.Length; ++j)
                 {
-                    regpath = regsubkeys2[j];
-                    regkey32e = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
-                    string[] regsubkeys21 = regkey32e.GetSubKeyNames();
+                    regpath = productNames[j];
+                    productKey = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
+                    string[] versionNames = productKey.GetSubKeyNames();
 
-                    for (int k = 0; k < regsubkeys21.Length; ++k)
+                    for (int k = 0; k < versionNames.Length; ++k)
                     {
-                        regkey32n = regsubkeys21[k];
-                        regkey32np = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties");
-                        if (regkey32np != null)
+                        versionName = versionNames[k];
+                        propertiesKey = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + versionName + "\\InstallInfo\\Properties");
+                        if (propertiesKey != null)
                         {
                             // A Properties key without a ProductCode is passed over. A match
                             // without pprop throws. That abandons the rest of the current view,
                             // and the search goes on in the next view.
-                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
+                            if (Convert.ToString(propertiesKey.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
-                                return regkey32np.GetValue(pprop).ToString();
+                                return propertiesKey.GetValue(pprop).ToString();
                             }
                         }
                     }
@@ -818,25 +818,25 @@ namespace Quadato.SetupManager
             }
             // If the root key is missing, the resulting exception is logged and the view is
             // skipped.
-            regkey32 = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot);
+            rootKey = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot);
             try
             {
-                string[] regsubkeys2 = regkey32.GetSubKeyNames();
-                for (int j = 0; j < regsubkeys2.Length; ++j)
+                string[] productNames = rootKey.GetSubKeyNames();
+                for (int j = 0; j < productNames.Length; ++j)
                 {
-                    regpath = regsubkeys2[j];
-                    regkey32e = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
-                    string[] regsubkeys21 = regkey32e.GetSubKeyNames();
+                    regpath = productNames[j];
+                    productKey = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
+                    string[] versionNames = productKey.GetSubKeyNames();
 
-                    for (int k = 0; k < regsubkeys21.Length; ++k)
+                    for (int k = 0; k < versionNames.Length; ++k)
                     {
-                        regkey32n = regsubkeys21[k];
-                        regkey32np = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties");
-                        if (regkey32np != null)
+                        versionName = versionNames[k];
+                        propertiesKey = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + versionName + "\\InstallInfo\\Properties");
+                        if (propertiesKey != null)
                         {
-                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
+                            if (Convert.ToString(propertiesKey.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
-                                return regkey32np.GetValue(pprop).ToString();
+                                return propertiesKey.GetValue(pprop).ToString();
                             }
                         }
                     }
@@ -886,31 +886,31 @@ namespace Quadato.SetupManager
         /// </summary>
         private bool SetPropertyByUuid(string uuid, string pprop, string pval)
         {
-            RegistryKey regkey32 = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot);
+            RegistryKey rootKey = m_RegistryLMKey32.OpenSubKey(m_RegQuadatoRoot);
             string regpath = "";
-            RegistryKey regkey32e;
-            string regkey32n;
-            RegistryKey regkey32np;
+            RegistryKey productKey;
+            string versionName;
+            RegistryKey propertiesKey;
             try
             {
-                string[] regsubkeys2 = regkey32.GetSubKeyNames();
-                for (int j = 0; j < regsubkeys2.Length; ++j)
+                string[] productNames = rootKey.GetSubKeyNames();
+                for (int j = 0; j < productNames.Length; ++j)
                 {
-                    regpath = regsubkeys2[j];
-                    regkey32e = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
-                    string[] regsubkeys21 = regkey32e.GetSubKeyNames();
+                    regpath = productNames[j];
+                    productKey = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
+                    string[] versionNames = productKey.GetSubKeyNames();
 
-                    for (int k = 0; k < regsubkeys21.Length; ++k)
+                    for (int k = 0; k < versionNames.Length; ++k)
                     {
-                        regkey32n = regsubkeys21[k];
-                        regkey32np = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties", true);
-                        if (regkey32np != null)
+                        versionName = versionNames[k];
+                        propertiesKey = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + versionName + "\\InstallInfo\\Properties", true);
+                        if (propertiesKey != null)
                         {
-                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
+                            if (Convert.ToString(propertiesKey.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
-                                if (regkey32np.GetValue(pprop) != null)
+                                if (propertiesKey.GetValue(pprop) != null)
                                 {
-                                    regkey32np.SetValue(pprop, pval);
+                                    propertiesKey.SetValue(pprop, pval);
                                     return true;
                                 }
                             }
@@ -922,27 +922,27 @@ namespace Quadato.SetupManager
             {
                 m_LogSettings.LogFileWriteLine("[SetProperty(32)] Exception: " + exc);
             }
-            regkey32 = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot);
+            rootKey = m_RegistryLMKey64.OpenSubKey(m_RegQuadatoRoot);
             try
             {
-                string[] regsubkeys2 = regkey32.GetSubKeyNames();
-                for (int j = 0; j < regsubkeys2.Length; ++j)
+                string[] productNames = rootKey.GetSubKeyNames();
+                for (int j = 0; j < productNames.Length; ++j)
                 {
-                    regpath = regsubkeys2[j];
-                    regkey32e = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
-                    string[] regsubkeys21 = regkey32e.GetSubKeyNames();
+                    regpath = productNames[j];
+                    productKey = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath);
+                    string[] versionNames = productKey.GetSubKeyNames();
 
-                    for (int k = 0; k < regsubkeys21.Length; ++k)
+                    for (int k = 0; k < versionNames.Length; ++k)
                     {
-                        regkey32n = regsubkeys21[k];
-                        regkey32np = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + regkey32n + "\\InstallInfo\\Properties", true);
-                        if (regkey32np != null)
+                        versionName = versionNames[k];
+                        propertiesKey = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\QUADATO W3\\" + regpath + "\\" + versionName + "\\InstallInfo\\Properties", true);
+                        if (propertiesKey != null)
                         {
-                            if (Convert.ToString(regkey32np.GetValue("ProductCode")).CompareTo(uuid) == 0)
+                            if (Convert.ToString(propertiesKey.GetValue("ProductCode")).CompareTo(uuid) == 0)
                             {
-                                if (regkey32np.GetValue(pprop) != null)
+                                if (propertiesKey.GetValue(pprop) != null)
                                 {
-                                   regkey32np.SetValue(pprop, pval);
+                                   propertiesKey.SetValue(pprop, pval);
                                    return true;
                                 }
                             }
@@ -963,21 +963,21 @@ namespace Quadato.SetupManager
         /// </summary>
         private string GetUnversionedPropertyByUuid(string uuid, string pprop)
         {
-            RegistryKey regkey32 = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot);
+            RegistryKey rootKey = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot);
             string regpath = "";
-            RegistryKey regkey32e;
+            RegistryKey propertiesKey;
             try
             {
-                string[] regsubkeys2 = regkey32.GetSubKeyNames();
-                for (int j = 0; j < regsubkeys2.Length; ++j)
+                string[] productNames = rootKey.GetSubKeyNames();
+                for (int j = 0; j < productNames.Length; ++j)
                 {
-                    regpath = regsubkeys2[j];
-                    regkey32e = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\" + regpath + "\\InstallInfo\\Properties");
-                    if (regkey32e != null)
+                    regpath = productNames[j];
+                    propertiesKey = m_RegistryLMKey32.OpenSubKey("Software\\QUADATO\\" + regpath + "\\InstallInfo\\Properties");
+                    if (propertiesKey != null)
                     {
-                        if (Convert.ToString(regkey32e.GetValue("ProductCode")).CompareTo(uuid) == 0)
+                        if (Convert.ToString(propertiesKey.GetValue("ProductCode")).CompareTo(uuid) == 0)
                         {
-                            return regkey32e.GetValue(pprop).ToString();
+                            return propertiesKey.GetValue(pprop).ToString();
                         }
                     }
                 }
@@ -986,19 +986,19 @@ namespace Quadato.SetupManager
             {
                 m_LogSettings.LogFileWriteLine("[GetUnversionedProperty(32)] Exception: " + exc);
             }
-            regkey32 = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot);
+            rootKey = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot);
             try
             {
-                string[] regsubkeys2 = regkey32.GetSubKeyNames();
-                for (int j = 0; j < regsubkeys2.Length; ++j)
+                string[] productNames = rootKey.GetSubKeyNames();
+                for (int j = 0; j < productNames.Length; ++j)
                 {
-                    regpath = regsubkeys2[j];
-                    regkey32e = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\" + regpath + "\\InstallInfo\\Properties");
-                    if (regkey32e != null)
+                    regpath = productNames[j];
+                    propertiesKey = m_RegistryLMKey64.OpenSubKey("Software\\QUADATO\\" + regpath + "\\InstallInfo\\Properties");
+                    if (propertiesKey != null)
                     {
-                        if (Convert.ToString(regkey32e.GetValue("ProductCode")).CompareTo(uuid) == 0)
+                        if (Convert.ToString(propertiesKey.GetValue("ProductCode")).CompareTo(uuid) == 0)
                         {
-                            return regkey32e.GetValue(pprop).ToString();
+                            return propertiesKey.GetValue(pprop).ToString();
                         }
                     }
                 }
