@@ -202,7 +202,7 @@ namespace Quadato.SetupManager
       // Set up page controls
       m_PageButtonControl.Add(new PageButtonControl(1, false)); // SelectPackage
       m_PageButtonControl.Add(new PageButtonControl(3, false)); // LicenseAgreement
-      m_PageButtonControl.Add(new PageButtonControl(4, false)); // Properties
+      m_PageButtonControl.Add(new PageButtonControl(PageButtonControl.PageProperties, false)); // Properties
       m_PageButtonControl.Add(new PageButtonControl(5, false)); // Install
       m_PageButtonControl.Add(new PageButtonControl(6, false)); // Remove
       m_PageButtonControl.Add(new PageButtonControl(2, false)); // SelectVersion
